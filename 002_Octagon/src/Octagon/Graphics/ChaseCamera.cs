@@ -1,0 +1,8 @@
+using Microsoft.Xna.Framework;
+
+namespace OctagonLibrary.Graphics
+{
+    public class ChaseCamera : Camera
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace OctagonLibrary.UI
+{
+    /// <summary>
+    /// ボタンタイプ
+    /// </summary>
+    public enum ButtonNodeType
+    {
+        None,
+        Navigation,
+        Back,
+        Check,
+    }
+}

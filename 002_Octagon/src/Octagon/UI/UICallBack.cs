@@ -1,0 +1,5 @@
+namespace OctagonLibrary.UI
+{
+    //コールバックの型宣言
+    public delegate void UICallBack();
+}

@@ -1,0 +1,12 @@
+namespace OctagonLibrary.UI
+{
+    public enum UINaviType
+    {
+        Up,
+        Down,
+        Left,
+        Right,
+        TabForward,
+        TabBackForward,
+    }
+}
