@@ -14,13 +14,6 @@ using OctagonLibrary.Graphics;
 
 namespace OctagonLibrary.SpriteAnimation
 {
-	public enum FrameType
-	{
-		Parts,
-		Particle,
-
-	}
-
 	public class	SpriteAnimationData	:	IDisposable
 	{
 		SequenceCollection	sequence;

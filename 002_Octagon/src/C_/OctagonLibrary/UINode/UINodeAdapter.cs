@@ -274,18 +274,18 @@ namespace OctagonLibrary.UI
                     else if (arg.padstate.IsPress(Buttons.DPadLeft) ||
                         arg.padstate.IsLeftStickLeft())
                     {
-                        if (this.NodeData.NaviRight != null)
+                        if (this.NodeData.NaviLeft != null)
                         {
-                            this.Root.ChangeFocus(this.NodeData.NaviRight , UINaviType.Right);
+                            this.Root.ChangeFocus(this.NodeData.NaviLeft , UINaviType.Left);
                             arg.IsProcessed = true;
                         }
                     }
                     else if (arg.padstate.IsPress(Buttons.DPadRight) ||
                         arg.padstate.IsLeftStickRight())
                     {
-                        if (this.NodeData.NaviLeft != null)
+                        if (this.NodeData.NaviRight != null)
                         {
-                            this.Root.ChangeFocus(this.NodeData.NaviLeft , UINaviType.Left);
+                            this.Root.ChangeFocus(this.NodeData.NaviRight , UINaviType.Right);
                             arg.IsProcessed = true;
                         }
                     }

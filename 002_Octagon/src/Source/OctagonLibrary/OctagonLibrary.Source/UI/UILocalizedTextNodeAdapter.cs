@@ -24,7 +24,8 @@ namespace OctagonLibrary.UI{
 			TextList.Clear();
 
 			var texttable = NodeData.UIData.TextList.Font;
-			var text      = NodeData.UIData.TextList[this.Text];
+			string text;
+			NodeData.UIData.TextList.TryGetValue( this.Text, out text );
 
 			if( string.IsNullOrEmpty(text) ){
 				throw new InvalidOperationException("id;"+this.Text+"が見つかりません" );

@@ -1,0 +1,99 @@
+// Stand-in for XNA 3.1: vertex buffers and declarations with 3.1's constructors; a declaration computes its stride, nothing reaches a GPU.
+using System;
+
+namespace Microsoft.Xna.Framework.Graphics
+{
+    public class VertexBuffer : IDisposable
+    {
+        public VertexBuffer(GraphicsDevice graphicsDevice, int sizeInBytes, BufferUsage usage)
+        {
+        }
+
+        public void SetData<T>(T[] data) where T : struct
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class VertexDeclaration : IDisposable
+    {
+        VertexElement[] elements;
+
+        public VertexDeclaration(GraphicsDevice graphicsDevice, VertexElement[] elements)
+        {
+            this.elements = elements;
+        }
+
+        public int GetVertexStrideSize(int stream)
+        {
+            int size = 0;
+            foreach (VertexElement e in elements)
+            {
+                if (e.Stream == stream)
+                {
+                    size = Math.Max(size, e.Offset + FormatSize(e.VertexElementFormat));
+                }
+            }
+            return size;
+        }
+
+        static int FormatSize(VertexElementFormat format)
+        {
+            switch (format)
+            {
+                case VertexElementFormat.Vector2: return 8;
+                case VertexElementFormat.Vector3: return 12;
+                case VertexElementFormat.Vector4: return 16;
+                default: return 4;
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public struct VertexElement
+    {
+        public short Stream;
+        public short Offset;
+        public VertexElementFormat VertexElementFormat;
+        public VertexElementMethod VertexElementMethod;
+        public VertexElementUsage VertexElementUsage;
+        public byte UsageIndex;
+
+        public VertexElement(short stream, short offset, VertexElementFormat elementFormat, VertexElementMethod elementMethod, VertexElementUsage elementUsage, byte usageIndex)
+        {
+            Stream = stream;
+            Offset = offset;
+            VertexElementFormat = elementFormat;
+            VertexElementMethod = elementMethod;
+            VertexElementUsage = elementUsage;
+            UsageIndex = usageIndex;
+        }
+    }
+
+    public enum VertexElementFormat
+    {
+        Vector2,
+        Vector3,
+        Vector4,
+        Color,
+        HalfVector2,
+    }
+
+    public enum VertexElementMethod
+    {
+        Default,
+    }
+
+    public enum VertexElementUsage
+    {
+        Position,
+        TextureCoordinate,
+        Color,
+    }
+}
