@@ -1,18 +1,33 @@
-// Stand-in for XNA 3.1: Game, with its services and the graphics device that a GraphicsDeviceManager registers.
+// Stand-in for XNA 3.1: Game. Run() calls Initialize (whose base loads the content), then Update and Draw at a fixed
+// step of 1/60 s in real time until Exit(). Tick() runs one frame (the first one initializes the game); tests call it
+// to run frames without waiting.
 using System;
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Threading;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework
 {
     public class Game : IDisposable
     {
+        static readonly TimeSpan step = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
+        TimeSpan totalGameTime;
+        bool initialized;
+        bool exiting;
+
         public Game()
         {
             Services = new GameServiceContainer();
+            Components = new GameComponentCollection();
+            Content = new ContentManager(Services);
         }
 
         public GameServiceContainer Services { get; private set; }
+        public GameComponentCollection Components { get; private set; }
+        public ContentManager Content { get; private set; }
+        public bool IsActive { get { return true; } }
 
         public GraphicsDevice GraphicsDevice
         {
@@ -23,6 +38,73 @@ namespace Microsoft.Xna.Framework
             }
         }
 
+        public void Run()
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!exiting)
+            {
+                Tick();
+                TimeSpan wait = totalGameTime - clock.Elapsed;
+                if (wait > TimeSpan.Zero)
+                {
+                    Thread.Sleep(wait);
+                }
+            }
+            UnloadContent();
+        }
+
+        // 一フレーム分の Update と Draw (テストは待たずにこれを呼ぶ)
+        public void Tick()
+        {
+            if (!initialized)
+            {
+                initialized = true;
+                Initialize();
+            }
+            totalGameTime += step;
+            GameTime gameTime = new GameTime(totalGameTime, step);
+            Update(gameTime);
+            if (!exiting)
+            {
+                Draw(gameTime);
+                Screen.Present();
+            }
+        }
+
+        public void Exit()
+        {
+            exiting = true;
+        }
+
+        protected virtual void Initialize()
+        {
+            foreach (GameComponent component in Components)
+            {
+                component.Initialize();
+            }
+            LoadContent();
+        }
+
+        protected virtual void LoadContent()
+        {
+        }
+
+        protected virtual void UnloadContent()
+        {
+        }
+
+        protected virtual void Update(GameTime gameTime)
+        {
+            foreach (GameComponent component in Components)
+            {
+                component.Update(gameTime);
+            }
+        }
+
+        protected virtual void Draw(GameTime gameTime)
+        {
+        }
+
         public void Dispose()
         {
         }
@@ -30,7 +112,7 @@ namespace Microsoft.Xna.Framework
 
     public class GameServiceContainer : IServiceProvider
     {
-        Dictionary<Type, object> services = new Dictionary<Type, object>();
+        System.Collections.Generic.Dictionary<Type, object> services = new System.Collections.Generic.Dictionary<Type, object>();
 
         public void AddService(Type type, object provider)
         {
@@ -42,6 +124,58 @@ namespace Microsoft.Xna.Framework
             object service;
             services.TryGetValue(serviceType, out service);
             return service;
+        }
+    }
+
+    public class GameComponent
+    {
+        public GameComponent(Game game)
+        {
+            Game = game;
+        }
+
+        public Game Game { get; private set; }
+
+        public virtual void Initialize()
+        {
+        }
+
+        public virtual void Update(GameTime gameTime)
+        {
+        }
+    }
+
+    public class GameComponentCollection : Collection<GameComponent>
+    {
+    }
+
+    public class GraphicsDeviceManager : IGraphicsDeviceService
+    {
+        GraphicsDevice device;
+
+        public GraphicsDeviceManager(Game game)
+        {
+            game.Services.AddService(typeof(IGraphicsDeviceService), this);
+            PreferredBackBufferWidth = 1280;
+            PreferredBackBufferHeight = 720;
+        }
+
+        public bool SynchronizeWithVerticalRetrace { get; set; }
+        public int PreferredBackBufferWidth { get; set; }
+        public int PreferredBackBufferHeight { get; set; }
+        public bool IsFullScreen { get; set; }
+
+        // 最初に使われた時に、希望の大きさのバックバッファで作る
+        public GraphicsDevice GraphicsDevice
+        {
+            get
+            {
+                if (device == null)
+                {
+                    device = new GraphicsDevice(PreferredBackBufferWidth, PreferredBackBufferHeight);
+                }
+                return device;
+            }
         }
     }
 }

@@ -8,6 +8,10 @@ namespace Microsoft.Xna.Framework.Graphics
         public byte B;
         public byte A;
 
+        public Color(byte r, byte g, byte b) : this(r, g, b, 255)
+        {
+        }
+
         public Color(byte r, byte g, byte b, byte a)
         {
             R = r;
@@ -18,9 +22,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public static Color White { get { return new Color(255, 255, 255, 255); } }
         public static Color Black { get { return new Color(0, 0, 0, 255); } }
-        public static Color Red { get { return new Color(255, 0, 0, 255); } }
-        public static Color Green { get { return new Color(0, 128, 0, 255); } }
-        public static Color Blue { get { return new Color(0, 0, 255, 255); } }
         public static Color Yellow { get { return new Color(255, 255, 0, 255); } }
 
         public static bool operator ==(Color a, Color b)

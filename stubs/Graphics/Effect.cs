@@ -27,6 +27,10 @@ namespace Microsoft.Xna.Framework.Graphics
         {
         }
 
+        public void CommitChanges()
+        {
+        }
+
         public void Dispose()
         {
         }
@@ -101,15 +105,25 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public class EffectPassCollection
+    public class EffectPassCollection : IEnumerable<EffectPass>
     {
-        EffectPass pass = new EffectPass();
+        EffectPass[] passes = { new EffectPass() };
 
-        public int Count { get { return 1; } }
+        public int Count { get { return passes.Length; } }
 
         public EffectPass this[int index]
         {
-            get { return pass; }
+            get { return passes[index]; }
+        }
+
+        public IEnumerator<EffectPass> GetEnumerator()
+        {
+            return ((IEnumerable<EffectPass>)passes).GetEnumerator();
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return passes.GetEnumerator();
         }
     }
 }

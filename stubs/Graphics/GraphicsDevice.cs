@@ -5,19 +5,24 @@ namespace Microsoft.Xna.Framework.Graphics
 {
     public class GraphicsDevice : IDisposable
     {
-        public GraphicsDevice()
+        public GraphicsDevice(int backBufferWidth, int backBufferHeight)
         {
             Viewport viewport = new Viewport();
-            viewport.Width = 1280;
-            viewport.Height = 720;
+            viewport.Width = backBufferWidth;
+            viewport.Height = backBufferHeight;
             viewport.MaxDepth = 1.0f;
             Viewport = viewport;
             Vertices = new VertexStreamCollection();
+            ClipPlanes = new ClipPlaneCollection();
+            RenderState = new RenderState();
         }
 
         public Viewport Viewport { get; set; }
         public VertexDeclaration VertexDeclaration { get; set; }
         public VertexStreamCollection Vertices { get; private set; }
+        public IndexBuffer Indices { get; set; }
+        public ClipPlaneCollection ClipPlanes { get; private set; }
+        public RenderState RenderState { get; private set; }
 
         public void SetRenderTarget(int renderTargetIndex, RenderTarget2D renderTarget)
         {
@@ -32,6 +37,14 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public void DrawPrimitives(PrimitiveType primitiveType, int startVertex, int primitiveCount)
+        {
+        }
+
+        public void DrawIndexedPrimitives(PrimitiveType primitiveType, int baseVertex, int minVertexIndex, int numVertices, int startIndex, int primitiveCount)
+        {
+        }
+
+        public void DrawUserPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int primitiveCount) where T : struct
         {
         }
 
@@ -53,6 +66,27 @@ namespace Microsoft.Xna.Framework.Graphics
         public int Height;
         public float MinDepth;
         public float MaxDepth;
+    }
+
+    public class RenderState
+    {
+        public bool MultiSampleAntiAlias { get; set; }
+    }
+
+    public class ClipPlane
+    {
+        public Plane Plane { get; set; }
+        public bool IsEnabled { get; set; }
+    }
+
+    public class ClipPlaneCollection
+    {
+        ClipPlane[] planes = { new ClipPlane(), new ClipPlane(), new ClipPlane(), new ClipPlane(), new ClipPlane(), new ClipPlane() };
+
+        public ClipPlane this[int index]
+        {
+            get { return planes[index]; }
+        }
     }
 
     public class VertexStream
@@ -89,6 +123,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum SurfaceFormat
     {
         Color,
+        HalfVector2,
         HalfVector4,
     }
 

@@ -64,6 +64,8 @@ namespace Microsoft.Xna.Framework.Graphics
         public ModelBone ParentBone { get; private set; }
         public ModelMeshPartCollection MeshParts { get; private set; }
         public object Tag { get; set; }
+        public VertexBuffer VertexBuffer { get; private set; }
+        public IndexBuffer IndexBuffer { get; private set; }
     }
 
     public class ModelMeshCollection : ReadOnlyCollection<ModelMesh>
@@ -82,6 +84,15 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public Effect Effect { get; set; }
         public object Tag { get; set; }
+
+        // プレースホルダーのモデルには頂点がない
+        public int NumVertices { get; private set; }
+        public int BaseVertex { get; private set; }
+        public int StartIndex { get; private set; }
+        public int PrimitiveCount { get; private set; }
+        public int StreamOffset { get; private set; }
+        public int VertexStride { get; private set; }
+        public VertexDeclaration VertexDeclaration { get; private set; }
     }
 
     public class ModelMeshPartCollection : ReadOnlyCollection<ModelMeshPart>

@@ -1,5 +1,5 @@
 // Stand-in for XNA 3.1: SpriteBatch (3.1's Begin with SpriteBlendMode and SaveStateMode) and SpriteFont.
-// Nothing is drawn. A placeholder font measures text from its line spacing, spacing and one glyph size.
+// Nothing is drawn; DrawString hands its text to the Screen. A placeholder font measures text from its line spacing, spacing and one glyph size.
 using System;
 using System.Text;
 
@@ -36,6 +36,12 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth)
         {
+            Screen.DrawString(text);
+        }
+
+        public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
+        {
+            Screen.DrawString(text);
         }
 
         public void DrawString(SpriteFont spriteFont, StringBuilder text, Vector2 position, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth)

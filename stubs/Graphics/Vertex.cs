@@ -18,6 +18,10 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
+    public class IndexBuffer
+    {
+    }
+
     public class VertexDeclaration : IDisposable
     {
         VertexElement[] elements;
@@ -73,6 +77,24 @@ namespace Microsoft.Xna.Framework.Graphics
             VertexElementMethod = elementMethod;
             VertexElementUsage = elementUsage;
             UsageIndex = usageIndex;
+        }
+    }
+
+    public struct VertexPositionColor
+    {
+        public static readonly VertexElement[] VertexElements =
+        {
+            new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
+            new VertexElement(0, 12, VertexElementFormat.Color, VertexElementMethod.Default, VertexElementUsage.Color, 0),
+        };
+
+        public Vector3 Position;
+        public Color Color;
+
+        public VertexPositionColor(Vector3 position, Color color)
+        {
+            Position = position;
+            Color = color;
         }
     }
 

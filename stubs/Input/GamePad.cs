@@ -13,6 +13,11 @@ namespace Microsoft.Xna.Framework.Input
             return states[(int)playerIndex];
         }
 
+        public static bool SetVibration(PlayerIndex playerIndex, float leftMotor, float rightMotor)
+        {
+            return states[(int)playerIndex].IsConnected;
+        }
+
         public static void SetState(PlayerIndex playerIndex, GamePadState state)
         {
             states[(int)playerIndex] = state;
@@ -104,7 +109,6 @@ namespace Microsoft.Xna.Framework.Input
         public ButtonState B { get { return GamePadState.StateOf(buttons, Input.Buttons.B); } }
         public ButtonState X { get { return GamePadState.StateOf(buttons, Input.Buttons.X); } }
         public ButtonState Y { get { return GamePadState.StateOf(buttons, Input.Buttons.Y); } }
-        public ButtonState Back { get { return GamePadState.StateOf(buttons, Input.Buttons.Back); } }
         public ButtonState Start { get { return GamePadState.StateOf(buttons, Input.Buttons.Start); } }
         public ButtonState LeftShoulder { get { return GamePadState.StateOf(buttons, Input.Buttons.LeftShoulder); } }
         public ButtonState RightShoulder { get { return GamePadState.StateOf(buttons, Input.Buttons.RightShoulder); } }
@@ -121,8 +125,6 @@ namespace Microsoft.Xna.Framework.Input
 
         public ButtonState Up { get { return GamePadState.StateOf(buttons, Input.Buttons.DPadUp); } }
         public ButtonState Down { get { return GamePadState.StateOf(buttons, Input.Buttons.DPadDown); } }
-        public ButtonState Left { get { return GamePadState.StateOf(buttons, Input.Buttons.DPadLeft); } }
-        public ButtonState Right { get { return GamePadState.StateOf(buttons, Input.Buttons.DPadRight); } }
     }
 
     [Flags]

@@ -9,7 +9,7 @@ namespace Octagon.Tests.Library
 {
     public class UITests
     {
-        UIManager manager = new UIManager(new GraphicsDevice());
+        UIManager manager = new UIManager(new GraphicsDevice(1280, 720));
         UISceneAdapter menu;
 
         public UITests()

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 
-using OctagonLibrary.GameSystem;
 using OctagonLibrary.UI;
 
 namespace Octagon

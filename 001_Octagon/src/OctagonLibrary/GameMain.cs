@@ -14,7 +14,6 @@ using System.Threading;
 using Microsoft.Xna.Framework.Net;
 using OctagonLibrary;
 using OctagonLibrary.Text;
-using OctagonLibrary.Sound;
 
 
 namespace Octagon
@@ -66,6 +65,9 @@ namespace Octagon
 				return storage;
 			}
 		}
+
+		CollisionManager collisionManager = new CollisionManager();
+		public CollisionManager CollisionManager { get { return collisionManager; } }
 
 		LocalizedTextDictionary textlist;
 	

@@ -15,7 +15,7 @@ namespace Octagon
 
 		public RootMenu()
 		{
-			sceneID = (int)SceneID.RootMenu;
+			sceneID = (int)Octagon.SceneID.RootMenu;
 			tasklist = new TaskList();
 			menutask = new RootMenuTask("RootMenu");
 			tasklist.Register(menutask);
@@ -37,22 +37,22 @@ namespace Octagon
 				switch(menutask.SelectEntry)
 				{
 				case RootMenuEntry.Title:
-					nextScene = SceneID.Title;
+					nextScene = Octagon.SceneID.Title;
 					break;
 				case RootMenuEntry.PlayGame:
-					nextScene = SceneID.PlayGame;
+					nextScene = Octagon.SceneID.PlayGame;
 					break;
 				case RootMenuEntry.GameOver:
-					nextScene = SceneID.GameOver;
+					nextScene = Octagon.SceneID.GameOver;
 					break;
 				case RootMenuEntry.PlayGame2p:
-					nextScene = SceneID.PlayGame;
+					nextScene = Octagon.SceneID.PlayGame;
 					break;
 				case RootMenuEntry.Network:
-					nextScene = SceneID.PlayGame;
+					nextScene = Octagon.SceneID.PlayGame;
 					break;
 				case RootMenuEntry.Cledit:
-					nextScene = SceneID.Cledit;
+					nextScene = Octagon.SceneID.Cledit;
 					break;
 				}
 				tasklist.Clear();

@@ -69,12 +69,12 @@ namespace Octagon.PlayGame {
 
 
             if (destroy && state.Parent!=null) {
-                state.State = OctagonLibrary.Character.CharacterStateType.Dead;
+                state.State = OctagonLibrary.Character.CharacterStateType.Destroy;
             } else {           
 
            
            //ターゲットの移動方向に球を進ませる
-            if (TargetEnemy != null &&( TargetEnemy.State.State == OctagonLibrary.Character.CharacterStateType.Alive)) {
+            if (TargetEnemy != null &&( TargetEnemy.State.State == OctagonLibrary.Character.CharacterStateType.Action)) {
                 // ターゲットの状態を取得
                 CharacterState target = TargetEnemy.State;
 
@@ -154,7 +154,7 @@ namespace Octagon.PlayGame {
 
             //敵とのあたり判定
             for (CharacterObject obj = CharacterList; obj != null; obj = obj.Next) {
-                if (obj.State.type == OctagonLibrary.Character.CharacterType.Enemy && obj.State.State == OctagonLibrary.Character.CharacterStateType.Alive) {
+                if (obj.State.type == OctagonLibrary.Character.CharacterType.Enemy && obj.State.State == OctagonLibrary.Character.CharacterStateType.Action) {
                     CharacterState objstate = obj.State;
                     CharacterInfo objinfo = CharacterManager.InfoList[objstate.detailes];
                     for (int i = 0; i < objinfo.Parts.Count; i++) {
@@ -185,15 +185,15 @@ namespace Octagon.PlayGame {
                             else {
                                 OctagonLibrary.OBB obb = new OctagonLibrary.OBB();
                                 OctagonLibrary.OBB hitOBB = h.BoundingBox;
-                                OctagonLibrary.OBB.Transform(ref hitOBB, ref obb, ref m);
+                                OctagonLibrary.OBB.Transform(ref hitOBB, out obb, ref m);
                                 Vector3 v = new  Vector3();
-                                if (obb.Intersects(ref b, ref v)) {                                  
+                                if (obb.Intersects(ref b, out v)) {                                  
                                     isHit = true;
                                 }
                             }
                         }
                         if (isDestoroy) {
-                            obj.ChangeState(OctagonLibrary.Character.CharacterStateType.Dead);
+                            obj.ChangeState(OctagonLibrary.Character.CharacterStateType.Destroy);
                             if (pinfo != null) {
                                 pinfo.Score += 10;
                             }
@@ -232,7 +232,7 @@ namespace Octagon.PlayGame {
                 case OctagonLibrary.Character.CharcterColor.Red:
                     pp.cut = new Vector2(256, 128);
                     break;
-                case OctagonLibrary.Character.CharcterColor.Yelow:
+                case OctagonLibrary.Character.CharcterColor.Yellow:
                     pp.cut = new Vector2(192, 128);
                     break;
             }
@@ -241,7 +241,7 @@ namespace Octagon.PlayGame {
             GameTask.Instance.Particle.Emit(ref pp);
             SoundManager.SimplePlay(OctSE.Refrect);
 
-            state.State = OctagonLibrary.Character.CharacterStateType.Dead;
+            state.State = OctagonLibrary.Character.CharacterStateType.Destroy;
         }
 
     
@@ -271,7 +271,7 @@ namespace Octagon.PlayGame {
             PacketWriter pw = GameTask.Instance.PacketWriter;
             if (netSession!=null) {
                 //コントローラのリアクションをストック
-                pw.Write((byte)OctagonLibrary.ComuPacketType.ControllerReaction);
+                pw.Write((byte)GamePacketType.ShotLaunch);
 
                 //キャラクターのID
                 pw.Write(Target.State.id);

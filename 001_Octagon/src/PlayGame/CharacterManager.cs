@@ -396,7 +396,7 @@ namespace Octagon.PlayGame
                         HalfSingle tmpradius = new HalfSingle();
                         tmpradius.PackedValue = reader.ReadUInt16();
 
-                        if (work.State.State == CharacterStateType.Dead)
+                        if (work.State.State == CharacterStateType.Destroy)
                         {
                             pos.Y = work.State.Position.Y;
                         }

@@ -1,15 +1,9 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using BoundingVolumes;
 
 using OctagonLibrary;
 using OctagonLibrary.UI;
-using OctagonLibrary.Model;
 using OctagonLibrary.Character;
-using OctagonLibrary.GameStage;
-using OctagonLibrary.Graphic3D;
-using OctagonLibrary.Utilites;
-using OctagonLibrary.GameSystem;
 
 namespace Octagon.PlayGame
 {

@@ -13,9 +13,7 @@ using Microsoft.Xna.Framework.Net;
 
 
 using OctagonLibrary;
-using OctagonLibrary.Accesser;
 using OctagonLibrary.Character;
-using OctagonLibrary.Camera;
 using OctagonLibrary.Input;
 #endregion
 
@@ -36,7 +34,7 @@ namespace Octagon.PlayGame
 
 		private ShotControler[]	shotcontroler = new ShotControler[shotmax];
 		private BomControler[] bomcontroler = new BomControler[8];
-		private CharcterColor ActiveColor = CharcterColor.COLOR_BLUE;
+		private CharcterColor ActiveColor = CharcterColor.Blue;
 
 		private bool BomSet = false;
 		private float BomAngle = 0f;
@@ -122,12 +120,12 @@ namespace Octagon.PlayGame
 			}
 
 
-			if (state.State == CharacterStateType.CS_DEAD_WAIT)
+			if (state.State == CharacterStateType.Destroy)
 			{
 				state.Velocity = Vector3.Zero;
 			}
 
-			if (PadState.State.IsConnected && state.State != CharacterStateType.CS_DEAD_WAIT)
+			if (PadState.State.IsConnected && state.State != CharacterStateType.Destroy)
 			{
 				if (BomSet)
 				{
@@ -173,7 +171,7 @@ namespace Octagon.PlayGame
 								SoundManager.SimplePlay(OctSE.crash_05);
 
 								state.Velocity = Vector3.Zero;
-								state.Object.ChangeState(CharacterStateType.CS_DEAD_WAIT);
+								state.Object.ChangeState(CharacterStateType.Destroy);
 							}
 							else
 							{
@@ -193,7 +191,7 @@ namespace Octagon.PlayGame
 								PacketWriter	packetWiter = GameTask.Instance.PacketWriter;
 								if (networkManager != null)
 								{
-									packetWiter.Write((byte)Reception.CHARACTER_HIT); // 被弾
+									packetWiter.Write((byte)GamePacketType.SetInvin); // 被弾
 									packetWiter.Write(state.id);
 									packetWiter.Write((byte)state.InvincibleCount);
 								}
@@ -250,9 +248,9 @@ namespace Octagon.PlayGame
 			for (CharacterObject character = CharacterList; character != null; character = character.Next)
 			{
 				{
-					if (character.State.type == CharacterType.CT_ENEMY || character.State.type == CharacterType.CT_ENEMY_ITEM)
+					if (character.State.type == CharacterType.Enemy || character.State.type == CharacterType.Object)
 					{
-						if (character.State.State == CharacterStateType.CS_ACTIVE)
+						if (character.State.State == CharacterStateType.Action)
 						{
 							CharacterState cstate = character.State;
 							CharacterInfo	info = this.CharacterManager.InfoList[cstate.detailes];
@@ -267,7 +265,7 @@ namespace Octagon.PlayGame
 								{
 									Matrix transform = character.BoneTransforms[partsIndex][hitInfo.BoneIndex] * partInfo.Offset * cstate.Transform;
 
-									if (hitInfo.HitType == HitType.HT_BALL)
+									if (hitInfo.HitType == HitType.Sphere)
 									{
 										Vector3 BallCenter = Vector3.Transform(Vector3.Zero, transform);
 										BoundingSphere ball = new BoundingSphere(BallCenter, hitInfo.Radius);
@@ -277,14 +275,14 @@ namespace Octagon.PlayGame
 
 										if (dVector.Length() < sumRadius)
 										{
-											if (character.State.type == CharacterType.CT_ENEMY_ITEM)
+											if (character.State.type == CharacterType.Object)
 											{
 												dVector.Normalize();
 												state.Position = BallCenter + (dVector * sumRadius);
 												state.Position.Y = 10f;
 												state.Velocity = GetVelHitEnemyParts(ref state, ref BallCenter);
 											}
-											else if(cstate.color == CharcterColor.COLOR_NONE)
+											else if(cstate.color == CharcterColor.Default)
 											{
 												dVector.Normalize();
 												state.Position = BallCenter + (dVector * sumRadius);
@@ -308,10 +306,10 @@ namespace Octagon.PlayGame
 									{
 										OBB obb = new OBB();
 										OBB bound = hitInfo.BoundingBox;
-										OBB.Transform(ref bound, ref obb, ref transform);
+										OBB.Transform(ref bound, out obb, ref transform);
 										Vector3 result = Vector3.Zero;
 
-										if (obb.Intersects(ref playerBall, ref result))
+										if (obb.Intersects(ref playerBall, out result))
 										{
 											Vector3 distance = state.Position - result;
 											if (distance.Length() < state.Radius)
@@ -325,7 +323,7 @@ namespace Octagon.PlayGame
 												state.Position.Y = 10f;
 											}
 
-											if (character.State.type == CharacterType.CT_ENEMY_ITEM)
+											if (character.State.type == CharacterType.Object)
 											{
 												state.Velocity = GetVelHitEnemyParts(ref state, ref result);
 											}
@@ -372,11 +370,11 @@ namespace Octagon.PlayGame
 								{
 									if (cstate.color == this.preShot.State.color)
 									{
-										character.ChangeState(CharacterStateType.CS_DEAD_WAIT);
+										character.ChangeState(CharacterStateType.Destroy);
 									}
 
 									((ShotControler)this.preShot.Controler).Launch();
-									this.preShot.ChangeState(CharacterStateType.CS_DEAD_WAIT);
+									this.preShot.ChangeState(CharacterStateType.Destroy);
 									this.preShot = null;
 								}
 							}
@@ -389,7 +387,7 @@ namespace Octagon.PlayGame
 		private void OperatePlayer(GameTime gameTime, ref CharacterState state)
 		{
 			ControlMode controlMode = GameMain.Instance.GameOption.controlMode;
-			Camera camera = GameTask.Instance.Camera;
+			GameCamera camera = GameTask.Instance.Camera;
 			camera.SetLookAt(state.Position);
 
 			float elapsedSec = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
@@ -542,19 +540,19 @@ namespace Octagon.PlayGame
 		{
 			if (PadState.IsPress(Buttons.A))
 			{
-				ActiveColor = CharcterColor.COLOR_RED;
+				ActiveColor = CharcterColor.Red;
 			}
 			else if (PadState.IsPress(Buttons.B))
 			{
-				ActiveColor = CharcterColor.COLOR_BLUE;
+				ActiveColor = CharcterColor.Blue;
 			}
 			else if (PadState.IsPress(Buttons.X))
 			{
-				ActiveColor = CharcterColor.COLOR_GREEN;
+				ActiveColor = CharcterColor.Green;
 			}
 			else if (PadState.IsPress(Buttons.Y))
 			{
-				ActiveColor = CharcterColor.COLOR_YELOW;
+				ActiveColor = CharcterColor.Yellow;
 			}
 		}
 		private void GenerateShotB(ref CharacterState state)
@@ -564,8 +562,8 @@ namespace Octagon.PlayGame
 				ShotControler	controler = GetShotControler();
 				if (controler != null)
 				{
-					ShotState.type = CharacterType.CT_SHOT;
-					ShotState.detailes = CharacterDetailesType.NORMALSHOT;
+					ShotState.type = CharacterType.Shot;
+					ShotState.detailes = CharacterDetailesType.Shot;
 					ShotState.Parent = this.Target;
 					ShotState.Position = state.Position;
 					ShotState.color = this.ActiveColor;
@@ -582,8 +580,8 @@ namespace Octagon.PlayGame
 				ShotControler	controler = GetShotControler();
 				if (controler != null)
 				{
-					ShotState.type = CharacterType.CT_SHOT;
-					ShotState.detailes = CharacterDetailesType.NORMALSHOT;
+					ShotState.type = CharacterType.Shot;
+					ShotState.detailes = CharacterDetailesType.Shot;
 					ShotState.Parent = this.Target;
 					ShotState.Position = state.Position;
 					ShotState.Velocity = state.Velocity;
@@ -606,22 +604,22 @@ namespace Octagon.PlayGame
 			bool issize = false;
 			if (PadState.IsPress(Buttons.A))
 			{
-				ShotState.color = CharcterColor.COLOR_RED;
+				ShotState.color = CharcterColor.Red;
 				issize = true;
 			}
 			else if (PadState.IsPress(Buttons.B))
 			{
-				ShotState.color = CharcterColor.COLOR_BLUE;
+				ShotState.color = CharcterColor.Blue;
 				issize = true;
 			}
 			else if (PadState.IsPress(Buttons.X))
 			{
-				ShotState.color = CharcterColor.COLOR_GREEN;
+				ShotState.color = CharcterColor.Green;
 				issize = true;
 			}
 			else if (PadState.IsPress(Buttons.Y))
 			{
-				ShotState.color = CharcterColor.COLOR_YELOW;
+				ShotState.color = CharcterColor.Yellow;
 				issize = true;
 			}
 
@@ -631,8 +629,8 @@ namespace Octagon.PlayGame
 				if (controler != null)
 				{
 					controler.PlayerInfo = this.PlayerInfo;
-					ShotState.type = CharacterType.CT_SHOT;
-					ShotState.detailes = CharacterDetailesType.NORMALSHOT;
+					ShotState.type = CharacterType.Shot;
+					ShotState.detailes = CharacterDetailesType.Shot;
 					ShotState.Parent = this.Target;
 					ShotState.Position = state.Position;
 
@@ -764,8 +762,8 @@ namespace Octagon.PlayGame
 
 				color = GetColor(color);
 
-				ShotState.type = CharacterType.CT_ITEM;
-				ShotState.detailes = CharacterDetailesType.NPC_CHARGE;
+				ShotState.type = CharacterType.Bom;
+				ShotState.detailes = CharacterDetailesType.Bom;
 				ShotState.Parent = this.Target;
 				ShotState.Velocity = state.Velocity;
 				ShotState.Scale = 1.5f;
@@ -794,7 +792,7 @@ namespace Octagon.PlayGame
 			CharacterObject character = this.CharacterManager.ActiveObjectTop;
 			for (; character != null; character = character.Next)
 			{
-				if (character.State.type == CharacterType.CT_ENEMY && character.State.State == CharacterStateType.CS_ACTIVE)
+				if (character.State.type == CharacterType.Enemy && character.State.State == CharacterStateType.Action)
 				{
 					CharacterState cstate = character.State;
 					if (controler.Target.State.color == cstate.color)
@@ -818,7 +816,7 @@ namespace Octagon.PlayGame
 			character = this.CharacterManager.RemotoObjectTop;
 			for (; character != null; character = character.Next)
 			{
-				if (character.State.type == CharacterType.CT_ENEMY && character.State.State == CharacterStateType.CS_ACTIVE)
+				if (character.State.type == CharacterType.Enemy && character.State.State == CharacterStateType.Action)
 				{
 					CharacterState cstate = character.State;
 					if (controler.Target.State.color == cstate.color)
@@ -861,7 +859,7 @@ namespace Octagon.PlayGame
 			CharacterObject character = this.CharacterManager.ActiveObjectTop;
 			for (; character != null; character = character.Next)
 			{
-				if (character.State.type == CharacterType.CT_ENEMY && character.State.State == CharacterStateType.CS_ACTIVE)
+				if (character.State.type == CharacterType.Enemy && character.State.State == CharacterStateType.Action)
 				{
 					CharacterState cstate = character.State;
 
@@ -886,7 +884,7 @@ namespace Octagon.PlayGame
 			character = this.CharacterManager.RemotoObjectTop;
 			for (; character != null; character = character.Next)
 			{
-				if (character.State.type == CharacterType.CT_ENEMY && character.State.State == CharacterStateType.CS_ACTIVE)
+				if (character.State.type == CharacterType.Enemy && character.State.State == CharacterStateType.Action)
 				{
 					CharacterState cstate = character.State;
 

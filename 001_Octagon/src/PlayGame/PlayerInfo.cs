@@ -8,15 +8,9 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Net;
-using BoundingVolumes;
 
 using OctagonLibrary;
-using OctagonLibrary.Model;
 using OctagonLibrary.Character;
-using OctagonLibrary.Utilites;
-using OctagonLibrary.GameSystem;
-using OctagonLibrary.GameStage;
-using OctagonLibrary.Graphic3D;
 using OctagonLibrary.UI;
 
 namespace Octagon.PlayGame

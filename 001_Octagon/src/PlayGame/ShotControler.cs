@@ -67,7 +67,7 @@ namespace Octagon.PlayGame {
         /// <param name="gameTime">現在の経過時間</param>
         /// <param name="state">現在の状態</param>
         public override void Update(GameTime gameTime, ref CharacterState state) {
-            if (state.State == OctagonLibrary.Character.CharacterStateType.Dead) {
+            if (state.State == OctagonLibrary.Character.CharacterStateType.Destroy) {
                 return;
             }
 
@@ -83,7 +83,7 @@ namespace Octagon.PlayGame {
 
                     comboui = null;
                 }
-                state.State = OctagonLibrary.Character.CharacterStateType.Dead;
+                state.State = OctagonLibrary.Character.CharacterStateType.Destroy;
                 Target = null;
                 if (pinfo != null && comboLevel >= 3) {
                     pinfo.Bomb += comboLevel * 2 + comboLevel;
@@ -213,7 +213,7 @@ namespace Octagon.PlayGame {
                 if (refreccount > 0) {
                     refreccount--;
                 }
-                if ((obj.State.type == OctagonLibrary.Character.CharacterType.Object || obj.State.type == OctagonLibrary.Character.CharacterType.Enemy)  && obj.State.State==OctagonLibrary.Character.CharacterStateType.Alive) {
+                if ((obj.State.type == OctagonLibrary.Character.CharacterType.Object || obj.State.type == OctagonLibrary.Character.CharacterType.Enemy)  && obj.State.State==OctagonLibrary.Character.CharacterStateType.Action) {
                     CharacterState objstate = obj.State;
                     CharacterInfo objinfo = CharacterManager.InfoList[objstate.detailes];
                     for (int i = 0; i < objinfo.Parts.Count; i++) {
@@ -249,10 +249,10 @@ namespace Octagon.PlayGame {
                             else {
                                 OctagonLibrary.OBB obb = new OctagonLibrary.OBB();
                                 OctagonLibrary.OBB hitOBB = h.BoundingBox;
-                                OctagonLibrary.OBB.Transform(ref hitOBB, ref obb, ref m);
+                                OctagonLibrary.OBB.Transform(ref hitOBB, out obb, ref m);
 
                                 Vector3 v = new Vector3();
-                                if (obb.Intersects(ref b, ref v)) {
+                                if (obb.Intersects(ref b, out v)) {
                                         Vector3 tmp = state.Position - v;
                                         if (tmp.Length() < state.Radius) {
                                             Vector3 tmp2 = state.Position - v;
@@ -269,7 +269,7 @@ namespace Octagon.PlayGame {
                             }
                         }
                         if (isDestoroy) {
-                            obj.ChangeState(OctagonLibrary.Character.CharacterStateType.Dead);
+                            obj.ChangeState(OctagonLibrary.Character.CharacterStateType.Destroy);
                             comboLevel++;
                             if (pinfo != null) {
                                 pinfo.Score += (int)ScoreBonus;

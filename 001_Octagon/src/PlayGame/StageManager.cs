@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Net;
 using OctagonLibrary;
 using OctagonLibrary.Character;
 using OctagonLibrary.Stage;
-using OctagonLibrary.Math;
 
 namespace Octagon.PlayGame
 {
@@ -297,7 +296,7 @@ namespace Octagon.PlayGame
 								isnext = true;
 								SendCommandtoNetwork(command);
 								break;
-							case StageCommandType.UIEffect:
+							case StageCommandType.Effect:
 								GameTask.Instance.SetUIEffect(((StageCommand_UIEffect)command).ID);
 								isnext = true;
 								SendCommandtoNetwork(command);
@@ -317,7 +316,7 @@ namespace Octagon.PlayGame
 								WaitTimer = ((StageCommand_Wait)command).Time;
 								isnext = true;
 								break;
-							case StageCommandType.AllDestroy:
+							case StageCommandType.Clear:
 								AllDestroy();
 								isnext = true;
 								break;
@@ -374,7 +373,7 @@ namespace Octagon.PlayGame
 						PacketWriter packetWriter = GameTask.Instance.PacketWriter;
 						if (ns != null && ns.IsHost)
 						{
-							packetWriter.Write((byte)StageCommandType.FieldBreak);
+							packetWriter.Write((byte)GamePacketType.StageEnd);
 							packetWriter.Write(isSuccess);
 						}
 					}
@@ -409,7 +408,7 @@ namespace Octagon.PlayGame
 			int r = 0;
 			switch (loop.Trigger)
 			{
-				case StageTriggerType.Cycle:
+				case StageTriggerType.Counter:
 					if (loopcount == 0)
 					{
 						loopcount = loop.Count;
@@ -423,13 +422,13 @@ namespace Octagon.PlayGame
 						}
 					}
 					break;
-				case StageTriggerType.Flag:
+				case StageTriggerType.StageEnd:
 					if (state == StageState.End)
 					{
 						r = loop.JumpIndex;
 					}
 					break;
-				case StageTriggerType.Until:
+				case StageTriggerType.Trigger:
 					if (!isloop)
 					{
 						r = loop.JumpIndex;
@@ -489,7 +488,7 @@ namespace Octagon.PlayGame
 			if (NameEnemylist.ContainsKey(name))
 			{
 				CharacterObject r = NameEnemylist[name];
-				if (r.IsActive && r.State.State == CharacterStateType.Normal)
+				if (r.IsActive && r.State.State == CharacterStateType.Action)
 					return r;
 
 			}
@@ -553,7 +552,7 @@ namespace Octagon.PlayGame
 
 			if (ns != null && ns.IsHost)
 			{
-				packetWriter.Write((byte)PacketInfo.Cut);
+				packetWriter.Write((byte)GamePacketType.StageCommand);
 				packetWriter.Write((byte)command.Type);
 
 				switch (command.Type)
@@ -564,7 +563,7 @@ namespace Octagon.PlayGame
 					case StageCommandType.BossCamMode:
 						packetWriter.Write(((StageCommand_BossCamMode)command).flag);
 						break;
-					case StageCommandType.UIEffect:
+					case StageCommandType.Effect:
 						packetWriter.Write((byte)((StageCommand_UIEffect)command).ID);
 						break;
 					case StageCommandType.BGM:

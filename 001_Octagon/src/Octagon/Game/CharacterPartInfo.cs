@@ -6,10 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using OctagonLibrary.Audio;
 
 using OctagonLibrary;
-using OctagonLibrary.Path;
 using OctagonLibrary.Graphics;
 using OctagonLibrary.Character;
 using OctagonLibrary.SpriteAnimation;
@@ -355,7 +353,7 @@ namespace Octagon.PlayGame
 						// 復活
 						if ( state.RevivalTime > 0 )
 						{
-							state.State = CharacterStateType.Revival;
+							state.State = CharacterStateType.RevivalWait;
 						}
 						else
 						{
@@ -366,7 +364,7 @@ namespace Octagon.PlayGame
 					break;
 				}
 
-				case CharacterStateType.Revival:		// 復活
+				case CharacterStateType.RevivalWait:		// 復活
 				{
 					Animationplayer.Update( ClipAction, ref state.Time, obj.BoneTransforms[index] );
 					if ( state.EffectTime.TotalMilliseconds > state.RevivalTime )
@@ -377,7 +375,7 @@ namespace Octagon.PlayGame
 					break;
 				}
 
-				case CharacterStateType.Restart:		// 再出現
+				case CharacterStateType.Revival:		// 再出現
 				{
 					Animationplayer.Update( ClipEntrance, ref state.Time, obj.BoneTransforms[index] );
 					obj.SpriteEffects[index].Sequence = SeqEntrance;
@@ -414,7 +412,7 @@ namespace Octagon.PlayGame
 			// モデルが登録されてなかったら描画しない。
 			if ( ( state.State == CharacterStateType.Destroy && ClipDestroy == null ) ||
 				 ( state.State == CharacterStateType.Entrance && ClipEntrance == null ) ||
-				 ( state.State == CharacterStateType.Revival )
+				 ( state.State == CharacterStateType.RevivalWait )
 				)
 			{
 				return;
@@ -477,7 +475,7 @@ namespace Octagon.PlayGame
 					// HSV
 					if ( state.color != default( CharcterColor ) )
 					{
-						Vector3 newcolor = ColorAdjust.ConvertDiffuseRGBtoHSV( ref param.DiffuseColor, state.hsv );
+						Vector3 newcolor = ColorAdjust.ConvertDiffuseRGBtoHSV( ref param.DiffuseColor, state.hsv, -1.0f, 1.0f );
 						p.Ambient.SetValue( newcolor );
 						p.Diffuse.SetValue( newcolor );
 						p.Emissive.SetValue( param.EmissiveColor );

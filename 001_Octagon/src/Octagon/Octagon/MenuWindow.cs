@@ -4,11 +4,8 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using OctagonLibrary;
-using OctagonLibrary.SelectGame;
 using OctagonLibrary.UI;
-using OctagonLibrary.Net;
 
 namespace Octagon
 {

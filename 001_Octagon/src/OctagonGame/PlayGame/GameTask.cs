@@ -6,17 +6,10 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
 using OctagonLibrary;
-using OctagonLibrary.Camera;
 using OctagonLibrary.Character;
-using OctagonLibrary.Character.Task.Player;
-using OctagonLibrary.Effect;
 using OctagonLibrary.Graphics;
-using OctagonLibrary.Light;
-using OctagonLibrary.Shader;
-using OctagonLibrary.Sound;
 using OctagonLibrary.Stage;
 using OctagonLibrary.UI;
 using OctagonLibrary.SpriteAnimation;
@@ -293,7 +286,7 @@ namespace Octagon.PlayGame
                     NetworkSession session = GameMain.Instance.NetworkManager.NetworkSession;
                     if (session != null)
                     {
-                        PacketWriter.Write((Byte)SyncDataType.SyncMaxChain);
+                        PacketWriter.Write((Byte)GamePacketType.MaxChain);
                         PacketWriter.Write((Byte)maxchain);
                     }	
                 }
@@ -623,17 +616,17 @@ namespace Octagon.PlayGame
                     {
                         //片方が死んでいたら、もう片方に死ぬ状態を送る
                         if ((Player1Info.IsActive == false ||
-                             Player1.PlayerObject.State.State == CharacterStateType.Dead) &&
+                             Player1.PlayerObject.State.State == CharacterStateType.Destroy) &&
                             Player2Info.IsActive == true)
                         {
-                            Player2Info.PlayerObject.ChangeState(CharacterStateType.Dead);
+                            Player2Info.PlayerObject.ChangeState(CharacterStateType.Destroy);
                         }
                         else if (Player1Info.IsActive == true)
                         {
                             if (Player2Info.IsActive == false ||
-                                 Player2.PlayerObject.State.State == CharacterStateType.Dead)
+                                 Player2.PlayerObject.State.State == CharacterStateType.Destroy)
                             {
-                                Player1Info.PlayerObject.ChangeState(CharacterStateType.Dead);
+                                Player1Info.PlayerObject.ChangeState(CharacterStateType.Destroy);
                             }
                         }
                     }
@@ -716,7 +709,7 @@ namespace Octagon.PlayGame
             }
 
             //プレイヤーの前方にサークルエフェクトを表示
-            if (Player1Info.IsActive == true && Player1Info.PlayerObject.State.State != CharacterStateType.Dead)
+            if (Player1Info.IsActive == true && Player1Info.PlayerObject.State.State != CharacterStateType.Destroy)
             {
                 Vector3 offset = new Vector3(0, 0, 4);
                 Matrix rotation = Matrix.CreateRotationY(Player1Info.PlayerObject.State.Angle);
@@ -725,7 +718,7 @@ namespace Octagon.PlayGame
                 P1Circle1Effect.Update(gameTime);
                 EffectRender.Add(P1Circle1Effect);
             }
-            if (Player2Info.IsActive == true && Player2Info.PlayerObject.State.State != CharacterStateType.Dead)
+            if (Player2Info.IsActive == true && Player2Info.PlayerObject.State.State != CharacterStateType.Destroy)
             {
                 Vector3 offset = new Vector3(0, 0, 4);
                 Matrix rotation = Matrix.CreateRotationY(Player2Info.PlayerObject.State.Angle);
@@ -1103,7 +1096,7 @@ namespace Octagon.PlayGame
             PacketWriter packetWriter = GameTask.Instance.PacketWriter;
             if(session != null && !session.IsHost)
             {
-                packetWriter.Write((Byte)SyncDataType.ChangeShieldMax);
+                packetWriter.Write((Byte)GamePacketType.UpdateShieldRemit);
                 packetWriter.Write((sbyte)n);
             }
             else
@@ -1136,7 +1129,7 @@ namespace Octagon.PlayGame
             PacketWriter packetWriter = GameTask.Instance.PacketWriter;
             if (session != null && !session.IsHost)
             {
-                packetWriter.Write((Byte)SyncDataType.ChangeShield);
+                packetWriter.Write((Byte)GamePacketType.UpdateShield);
                 packetWriter.Write((sbyte)n);
             }
             else
@@ -1218,15 +1211,15 @@ namespace Octagon.PlayGame
             bool ishas = true;
             if (GameMain.Instance.GameOption.playMode == GamePlayMode.Single)
             {
-                if (Player1.IsActive == true && Player1.PlayerObject.State.State != CharacterStateType.Dead)
+                if (Player1.IsActive == true && Player1.PlayerObject.State.State != CharacterStateType.Destroy)
                 {
                     ishas = false;
                 }
             }
             else
             {
-                if (Player1.IsActive == true && Player1.PlayerObject.State.State != CharacterStateType.Dead &&
-                   Player2.IsActive == true && Player2.PlayerObject.State.State != CharacterStateType.Dead)
+                if (Player1.IsActive == true && Player1.PlayerObject.State.State != CharacterStateType.Destroy &&
+                   Player2.IsActive == true && Player2.PlayerObject.State.State != CharacterStateType.Destroy)
                 {
                     ishas = false;
                 }
@@ -1323,7 +1316,7 @@ namespace Octagon.PlayGame
             //スコアとボム
             if (session != null)
             {
-                packetWriter.Write((Byte)SyncDataType.Score_Bomb);
+                packetWriter.Write((Byte)GamePacketType.SyncUI);
                 if (session.IsHost && Player1.IsActive)
                 {
                     packetWriter.Write((UInt16)Player1.Score);
@@ -1345,7 +1338,7 @@ namespace Octagon.PlayGame
             {
                 if (session.IsHost)
                 {
-                    packetWriter.Write((Byte)SyncDataType.ShieldMax_Value);
+                    packetWriter.Write((Byte)GamePacketType.ShieldGauge);
                     packetWriter.Write((Byte)shieldmax);
                     packetWriter.Write((Byte)shield);
                 }

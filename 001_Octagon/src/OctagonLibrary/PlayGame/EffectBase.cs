@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using OctagonLibrary;
 using OctagonLibrary.Graphics;
 using OctagonLibrary.Character;
-using OctagonLibrary.Sound;
 using OctagonLibrary.Text;
 
 namespace Octagon.PlayGame

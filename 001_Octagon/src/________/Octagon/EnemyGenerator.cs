@@ -80,7 +80,7 @@ namespace Octagon.PlayGame
             }
 
 
-            if (group.Fail.Type == StageTriggerType.Timer)
+            if (group.Fail.Type == StageTriggerType.TimeOver)
             {
                 GameTask.Instance.BossTimer.Start(group.Fail.Time);
                 //ホストに通知
@@ -88,7 +88,7 @@ namespace Octagon.PlayGame
                 System.IO.BinaryWriter packet = GameTask.Instance.PacketWriter;
                 if (session != null && session.IsHost)
                 {
-                    packet.Write((byte)DataType.BossTime);
+                    packet.Write((byte)GamePacketType.SetTimer);
                     packet.Write(group.Fail.Time);
                 }
             }
@@ -137,7 +137,7 @@ namespace Octagon.PlayGame
                 tempState.Position = new Vector3(enemy.X, enemy.Y, enemy.Z);
                 tempState.Scale = 1.0f;
                 tempState.Angle = MathHelper.ToRadians(enemy.Angle);
-                tempState.color = CharcterColor.None;
+                tempState.color = CharcterColor.Default;
                 tempState.Time = new System.TimeSpan(0);
                 tempState.PathScale = enemy.Scale;
                 tempState.RevivalTime = enemy.Revival;
@@ -187,12 +187,12 @@ namespace Octagon.PlayGame
                     int r = 1 + rand.Next() % 4;
                     tempState.color = (CharcterColor)r;
                 }
-                else if(tempState.color == CharcterColor.Comp && enemy.Link && Previous != null && Previous.IsActive)
+                else if(tempState.color == CharcterColor.Link && enemy.Link && Previous != null && Previous.IsActive)
                 {
                     tempState.color = Previous.State.color;
                 }
 
-                if (tempState.type == CharacterType.Normal && !enemy.Frame && enemy.CoreColorList.Count > 0)
+                if (tempState.type == CharacterType.Enemy && !enemy.Frame && enemy.CoreColorList.Count > 0)
                 {
                     if (tempState.color != CharcterColor.Green
                         && tempState.color != CharcterColor.Blue
@@ -240,7 +240,7 @@ namespace Octagon.PlayGame
                 //生成
                 CharacterObject obj = GameTask.Instance.CharaManager.Generate(ref tempState);
 
-                if (tempState.type == CharacterType.Normal)
+                if (tempState.type == CharacterType.Enemy)
                 {
                     //制御コマンド割り当て
                     obj.Controler = GetControler();
@@ -281,7 +281,7 @@ namespace Octagon.PlayGame
                     int rand1 = rand.Next() % 10;
                     int rand2 = rand.Next() % 10;
 
-                    tempState.type = CharacterType.Normal;
+                    tempState.type = CharacterType.Enemy;
                     tempState.detailes = info.Behavior.Segment.Type;
                     tempState.Position = new Vector3(pos.X + rand1, pos.Y, pos.Z + rand2);
                     tempState.Scale = 1.0f;
@@ -340,7 +340,7 @@ namespace Octagon.PlayGame
 
                 CheckEnemyList();
 
-                if (ActiveGroup.Fail.Type == StageTriggerType.Timer)
+                if (ActiveGroup.Fail.Type == StageTriggerType.TimeOver)
                 {
                     if (GameTask.Instance.BossTimer.timespan.Milliseconds <= 0)
                     {
@@ -468,7 +468,7 @@ namespace Octagon.PlayGame
                         EnemyLostNotification(obj);
 
                         //目標を破壊して一発成功
-                        if (obj.State.IsCore && ActiveGroup.Success.Type == StageTriggerType.Defeat)
+                        if (obj.State.IsCore && ActiveGroup.Success.Type == StageTriggerType.Destroy)
                         {
                             isSucessOne = true;
                         }
@@ -481,7 +481,7 @@ namespace Octagon.PlayGame
                         CharacterInfo info = GameTask.Instance.CharaManager.InfoList[ state.detailes];
 
                         if( ( !ActiveObj[i].State.IsFrame &&
-                            (ActiveObj[i].State.State == CharacterStateType.Stay || ActiveObj[i].State.State == CharacterStateType.Attack ||
+                            (ActiveObj[i].State.State == CharacterStateType.Entrance || ActiveObj[i].State.State == CharacterStateType.Action ||
                             ActiveObj[i].State.State == CharacterStateType.Leave)) || ( info.Behavior != null && info.Behavior.Segment != null ) )
                         {
                             isAllOneStay = false;
@@ -511,12 +511,12 @@ namespace Octagon.PlayGame
                 manager.IsLock = false;
 
 
-                if (ActiveGroup.Success.Type == StageTriggerType.Defeat && ActiveGroup.Success.isStageEnd)
+                if (ActiveGroup.Success.Type == StageTriggerType.Destroy && ActiveGroup.Success.isStageEnd)
                 {
                     manager.IsSuccess = true;
                     manager.IsStageClear = true;
                 }
-                else if (ActiveGroup.Success.Type == StageTriggerType.Defeat && ActiveGroup.Success.isReset)
+                else if (ActiveGroup.Success.Type == StageTriggerType.Destroy && ActiveGroup.Success.isReset)
                 {
                     manager.IsLoop = false;
                     manager.AllDestroy();
@@ -524,7 +524,7 @@ namespace Octagon.PlayGame
                     GameTask.Instance.SetShieldMax(100);
                 }
 
-                if (ActiveGroup.Fail.Type == StageTriggerType.Timer)
+                if (ActiveGroup.Fail.Type == StageTriggerType.TimeOver)
                 {
                     //時間増加
                     GameTask.Instance.BossTimer.Stop();
@@ -539,7 +539,7 @@ namespace Octagon.PlayGame
                     System.IO.BinaryWriter packet = GameTask.Instance.PacketWriter;
                     if (session != null && session.IsHost)
                     {
-                        packet.Write((byte)DataType.TimeStop);
+                        packet.Write((byte)GamePacketType.StopTimer);
                         packet.Write(GameTask.Instance.TimeBonus);
                         packet.Write(GameTask.Instance.BossScore);
                         packet.Write(GameTask.Instance.BossDestroy);

@@ -38,7 +38,7 @@ namespace Octagon.PlayGame
                 if (GameTask.Instance.Field.Bounce_Move(gameTime.ElapsedGameTime.Milliseconds, ref temppos, ref tempvec,
                     state.Radius) != 0)
                 {
-                    if (state.type == CharacterType.Item)
+                    if (state.type == CharacterType.Bom)
                     {
                         Particle_Parameters data = new Particle_Parameters();
 
@@ -75,7 +75,7 @@ namespace Octagon.PlayGame
                         SoundManager.SimplePlay(OctSE.Refrect);
                     }
 
-                    if (state.type == CharacterType.Barrier)
+                    if (state.type == CharacterType.Bom)
                     {
                         SoundManager.SimplePlay(OctSE.Refrect);
                     }
@@ -85,7 +85,7 @@ namespace Octagon.PlayGame
                 state.Velocity = tempvec;
             }
 
-            if (state.type == CharacterType.Item || (info.Behavior != null && info.Behavior.Anglesync))
+            if (state.type == CharacterType.Bom || (info.Behavior != null && info.Behavior.Anglesync))
             {
                 float time = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
 
@@ -129,7 +129,7 @@ namespace Octagon.PlayGame
                 }
             }
 
-            if (state.type == CharacterType.Barrier)
+            if (state.type == CharacterType.Bom)
             {
                 if (state.Parent != null)
                 {

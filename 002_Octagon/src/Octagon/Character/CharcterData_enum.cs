@@ -12,6 +12,9 @@ namespace OctagonLibrary.Character
         Enemy,
         Bom,
         Object,
+        Powerup,
+        ShotExplosion,
+        ShotLaser,
         MaxSize,
     }
 
@@ -109,6 +112,8 @@ namespace OctagonLibrary.Character
         Object8,
         Object9,
         Object10,
+        BOS_ELLUSION,
+        EnemyCore7,
         MaxSize
     }
 
@@ -162,6 +167,7 @@ namespace OctagonLibrary.Character
         Enemy_Serch,
         Enemy_Path,
         Bore,
+        Revival,
         MaxSize,
     }
 }

@@ -22,7 +22,7 @@ namespace Octagon.PlayGame
 
         protected internal CharacterObject Next = null;
 
-        private CharacterStateType oldtype = CharacterStateType.Preemptive;
+        private CharacterStateType oldtype = CharacterStateType.Entrance;
 
         private bool isremoto = false;
 
@@ -171,7 +171,7 @@ namespace Octagon.PlayGame
             this.state.Angle = initstate.Angle;
             this.state.InitAngle = initstate.InitAngle;
 
-            this.state.State = CharacterStateType.Preemptive;
+            this.state.State = CharacterStateType.Entrance;
             this.state.Time = initstate.Time;
             this.state.PathScale = initstate.PathScale;
             this.state.Power = initstate.Power;
@@ -194,16 +194,16 @@ namespace Octagon.PlayGame
             this.state.hsv = 0.0f;
             switch (this.state.color)
             {
-            case CharcterColor.G:
+            case CharcterColor.Green:
                 this.state.hsv = 1.0f / 3.0f;
                 break;
-            case CharcterColor.R:
+            case CharcterColor.Red:
                 this.state.hsv = 0.0f;
                 break;
-            case CharcterColor.B:
+            case CharcterColor.Blue:
                 this.state.hsv = 2.0f / 3.0f;
                 break;
-            case CharcterColor.Y:
+            case CharcterColor.Yellow:
                 this.state.hsv = 1.0f / 6.0f;
                 break;
             }
@@ -227,11 +227,11 @@ namespace Octagon.PlayGame
             {
                 if (this.isremoto)
                 {
-                    writer.Write((byte)NetworkCommand.CharStateRemoto);
+                    writer.Write((byte)GamePacketType.UpdateRemoto);
                 }
                 else
                 {
-                    writer.Write((byte)NetworkCommand.CharStateLocal);
+                    writer.Write((byte)GamePacketType.UpdateState);
                 }
                 writer.Write(this.State.id);
                 writer.Write((byte)type);
@@ -255,9 +255,9 @@ namespace Octagon.PlayGame
 
             switch (this.state.State)
             {
-            case CharacterStateType.Normal:
+            case CharacterStateType.Action:
 
-                if (this.state.type != CharacterType.Field)
+                if (this.state.type != CharacterType.Object)
                 {
                     if (this.state.Position.Y < 10.0f)
                     {
@@ -296,14 +296,14 @@ namespace Octagon.PlayGame
                 }
                 break;
                 
-            case CharacterStateType.Bomb:
+            case CharacterStateType.Leave:
                 this.state.Position.Y -= 2.0f;
                 break;
                 
-            case CharacterStateType.Preemptive:
+            case CharacterStateType.Entrance:
                 break;
 
-            case CharacterStateType.Invincible:
+            case CharacterStateType.Destroy:
                 break;
             }
 
@@ -318,7 +318,7 @@ namespace Octagon.PlayGame
             }
             else
             {
-                if (this.state.type == CharacterType.Field)
+                if (this.state.type == CharacterType.Object)
                 {
                     this.state.Position 
                         = Xna.Vector3.Transform(this.state.InitPosition,
@@ -340,38 +340,38 @@ namespace Octagon.PlayGame
 
                 this.state.InvincibleCount = 0;
 
-                if (this.state.State == CharacterStateType.Invincible)
+                if (this.state.State == CharacterStateType.Destroy)
                 {
                     this.state.InvincibleCount = 500;
                 }
 
-                if (this.state.State == CharacterStateType.Invincible
+                if (this.state.State == CharacterStateType.Destroy
                     && this.state.type == CharacterType.Enemy)
                 {
                     SoundManager.SimplePlay(OctSE.crash_01);
                 }
             }
                         
-            if (this.state.type == CharacterType.Border)
+            if (this.state.type == CharacterType.Player)
             {
                 this.state.hsv = 0.0f;
                 switch (this.state.color)
                 {
-                case CharcterColor.G:
+                case CharcterColor.Green:
                     this.state.hsv = 1.0f / 3.0f;
                     break;
-                case CharcterColor.R:
+                case CharcterColor.Red:
                     this.state.hsv = 0.0f;
                     break;
-                case CharcterColor.B:
+                case CharcterColor.Blue:
                     this.state.hsv = 2.0f / 3.0f;
                     break;
-                case CharcterColor.Y:
+                case CharcterColor.Yellow:
                     this.state.hsv = 1.0f / 6.0f;
                     break;
                 }
             }
-            if (this.state.type == CharacterType.Bullet)
+            if (this.state.type == CharacterType.Shot)
             {
                 this.shoteffect.Reset();
                 this.shoteffect.Position = this.state.Position;
@@ -379,16 +379,16 @@ namespace Octagon.PlayGame
                 this.shoteffect.Sequence = seqshot[0];
                 switch (this.state.color)
                 {
-                case CharcterColor.R:
+                case CharcterColor.Red:
                     this.shoteffect.Sequence = CharacterObject.seqshot[0];
                     break;
-                case CharcterColor.B:
+                case CharcterColor.Blue:
                     this.shoteffect.Sequence = CharacterObject.seqshot[2];
                     break;
-                case CharcterColor.G:
+                case CharcterColor.Green:
                     this.shoteffect.Sequence = CharacterObject.seqshot[1];
                     break;
-                case CharcterColor.Y:
+                case CharcterColor.Yellow:
                     this.shoteffect.Sequence = CharacterObject.seqshot[3];
                     break;
                 }
@@ -404,7 +404,7 @@ namespace Octagon.PlayGame
                 
                 GameTask.Instance.EffectRender.Add(this.shoteffect);
             }
-            else if (this.state.type == CharacterType.Border
+            else if (this.state.type == CharacterType.Player
                         && this.state.Velocity.Length() > 0.03f)
             {
                 this.shoteffect.Reset();
@@ -413,16 +413,16 @@ namespace Octagon.PlayGame
                 this.shoteffect.Sequence = seqshot[4];
                 switch (this.state.color)
                 {
-                    case CharcterColor.R:
+                    case CharcterColor.Red:
                         this.shoteffect.Sequence = CharacterObject.seqshot[5];
                         break;
-                    case CharcterColor.B:
+                    case CharcterColor.Blue:
                         this.shoteffect.Sequence = CharacterObject.seqshot[7];
                         break;
-                    case CharcterColor.G:
+                    case CharcterColor.Green:
                         this.shoteffect.Sequence = CharacterObject.seqshot[6];
                         break;
-                    case CharcterColor.Y:
+                    case CharcterColor.Yellow:
                         this.shoteffect.Sequence = CharacterObject.seqshot[8];
                         break;
                 }
@@ -430,8 +430,8 @@ namespace Octagon.PlayGame
                 GameTask.Instance.EffectRender.Add(this.shoteffect);
             }
 
-            if (this.state.type == CharacterType.Field
-                || this.state.State != CharacterStateType.Normal
+            if (this.state.type == CharacterType.Object
+                || this.state.State != CharacterStateType.Action
                 || this.state.Position.Y >= 9.0f)
             {
                 this.info.Update(gameTime, this, ref this.state);
@@ -444,7 +444,7 @@ namespace Octagon.PlayGame
 
         public virtual void Draw(Xna.GameTime gameTime, EffectBase effect, bool cutunder)
         {
-            if (this.state.type == CharacterType.Bullet)
+            if (this.state.type == CharacterType.Shot)
             {
                 return;
             }

@@ -58,9 +58,9 @@ namespace Octagon.PlayGame
             state.AITime += gameTime.ElapsedGameTime.Milliseconds;
 
             //リプレイ中だったら、通常AI処理はスキップ
-            if (state.State == CharacterStateType.Replay)
+            if (state.State == CharacterStateType.RevivalWait)
             {
-                if (state.State == CharacterStateType.Replay)
+                if (state.State == CharacterStateType.RevivalWait)
                 {
                     if (info.Behavior != null)
                     {
@@ -118,7 +118,7 @@ namespace Octagon.PlayGame
             }
             //リンクしている
             else if (state.Parent != null
-                && state.Parent.State.State == CharacterStateType.Alive)
+                && state.Parent.State.State == CharacterStateType.Action)
             {
                 CharacterObject parent = state.Parent;
 
@@ -159,7 +159,7 @@ namespace Octagon.PlayGame
             }
             //プレイヤー探知
             else if (info.Behavior != null
-                && info.Behavior.Preset == CharacterAIType.EnemySerch
+                && info.Behavior.Preset == CharacterAIType.Enemy_Serch
                 && SerchPlayer(ref state, serchSpeed))
             {
 
@@ -294,7 +294,7 @@ namespace Octagon.PlayGame
                         }
 
                         //丸い時
-                        if (info.Behavior.Preset == CharacterAIType.Round)
+                        if (info.Behavior.Preset == CharacterAIType.Bore)
                         {
                             isBore = true;
                         }
@@ -305,9 +305,9 @@ namespace Octagon.PlayGame
                             //敵一覧を更新
                             while (enemyobj != null)
                             {
-                                if (enemyobj.State.type == CharacterType.Enemey
+                                if (enemyobj.State.type == CharacterType.Enemy
                                     && enemyobj.State.Parent == null
-                                    && enemyobj.State.State == CharacterStateType.Alive
+                                    && enemyobj.State.State == CharacterStateType.Action
                                     && enemyobj != nowobj)
                                 {
                                     CharacterState checkState = enemyobj.State;
@@ -352,7 +352,7 @@ namespace Octagon.PlayGame
 
                     //丸い時だったら、あたったら止める
                     if (info.Behavior != null
-                        && info.Behavior.Preset == CharacterAIType.Round)
+                        && info.Behavior.Preset == CharacterAIType.Bore)
                     {
                         isBore = false;
                         AICounter = 60;
@@ -416,7 +416,7 @@ namespace Octagon.PlayGame
             {
                 state.Velocity = Vector3.Zero;
 
-                state.Object.ChangeState(CharacterStateType.Die2);
+                state.Object.ChangeState(CharacterStateType.Destroy);
             }
 
             // 速度が不正だったら初期化
@@ -522,7 +522,7 @@ namespace Octagon.PlayGame
             //敵一覧を更新
             while (enemyobj != null)
             {
-                if (enemyobj.State.type == CharacterType.Field)
+                if (enemyobj.State.type == CharacterType.Object)
                 {
                     CharacterState enemy = enemyobj.State;
                     CharacterInfo enemyinfo = CharacterManager.InfoList[enemy.detailes];
@@ -537,7 +537,7 @@ namespace Octagon.PlayGame
                             Matrix mat = enemyobj.BoneTransforms[i][hit.BoneIndex] * enemyp.Offset * enemy.Transform;
 
                             //球
-                            if (hit.HitType == HitType.Spher)
+                            if (hit.HitType == HitType.Sphere)
                             {
                                 //キャラパーツの位置
                                 Vector3 partsPos = Vector3.Transform(Vector3.Zero, mat);
@@ -561,7 +561,7 @@ namespace Octagon.PlayGame
                                 //キャラパーツの位置
                                 OBB partsOBB = new OBB();
                                 OBB localOBB = hit.BoundingBox;
-                                OBB.Transform(ref localOBB, ref partsOBB, ref mat);
+                                OBB.Transform(ref localOBB, out partsOBB, ref mat);
 
 
                                 Vector3 hitpoint;
@@ -655,7 +655,7 @@ namespace Octagon.PlayGame
             if (player1Object != null
                 && player1Object.IsActive
                 && player1Object.State.color == state.color
-                && player1Object.State.color != CharcterColor.Mono
+                && player1Object.State.color != CharcterColor.Default
                 )
             {
                 //プレイヤー    
@@ -669,7 +669,7 @@ namespace Octagon.PlayGame
             if (player2Object != null
                 && player2Object.IsActive
                 && player2Object.State.color == state.color
-                && player2Object.State.color != CharcterColor.Mono)
+                && player2Object.State.color != CharcterColor.Default)
             {
                 //プレイヤー    
                 p2disVel = player2Object.State.Position - state.Position;
@@ -744,9 +744,9 @@ namespace Octagon.PlayGame
                     //敵一覧を更新
                     while (enemyobj != null)
                     {
-                        if (enemyobj.State.type == CharacterType.Enemey
+                        if (enemyobj.State.type == CharacterType.Enemy
                             && enemyobj.State.Parent == null
-                            && enemyobj.State.State == CharacterStateType.Alive
+                            && enemyobj.State.State == CharacterStateType.Action
                             && enemyobj != nowobj
                             && enemyobj.State.color == state.color)
                         {
@@ -769,7 +769,7 @@ namespace Octagon.PlayGame
                        
 
                         //待機物にあたる、敵に近づきすぎたらぶつかる
-                        if (targetLength > 10 && enemyobj.State.type == CharacterType.Nuter)
+                        if (targetLength > 10 && enemyobj.State.type == CharacterType.Object)
                         {
                             CharacterState checkState = enemyobj.State;
 

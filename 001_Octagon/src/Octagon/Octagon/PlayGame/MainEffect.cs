@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using OctagonLibrary;
 using OctagonLibrary.Graphics;
-using OctagonLibrary.Graphics.Primitive;
 using OctagonLibrary.Character;
 
 namespace Octagon.PlayGame

@@ -110,7 +110,7 @@ namespace Octagon.Title
         private UIButtonNodeAdapter UnlockFullGame;
         private UIButtonNodeAdapter ReturnToArcadeTrial; // v1.3.0 #43
 
-        private SceneID nextScene = SceneID.Title;
+        private SceneID nextScene = Octagon.SceneID.Title;
         public SceneID NextScene
         {
             get { return nextScene; }
@@ -401,7 +401,7 @@ namespace Octagon.Title
                 SoundManager.SimplePlay(OctSE.start_push);
                 GameMain.Instance.GameOption.playMode = GamePlayMode.Single;
                 GameMain.Instance.GameOption.sessionMode = SessionMode.Local_1P;
-                nextScene = SceneID.PlayGame;
+                nextScene = Octagon.SceneID.PlayGame;
                 isEnd = true;
             }
             else if (LocalMultiPlay.IsPush)
@@ -425,7 +425,7 @@ namespace Octagon.Title
                 // v1.5.0 #55
                 if (SignedInGamer.SignedInGamers.Count < 2)
                 {
-                    LocalLobbyScene.ChangeScene("MultiPlayer", NamedFramePresetType.Back);
+                    LocalLobbyScene.ChangeScene("MultiPlayer", NamedFramePresetType.TransBackTo);
                 }
                 int index1 = GameMain.Instance.CheckGamePad(GameMain.Instance.GameOption.Player[0]);
                 if (index1 != -1)
@@ -461,7 +461,7 @@ namespace Octagon.Title
                     SoundManager.SimplePlay(OctSE.start_push);
                     GameMain.Instance.GameOption.playMode = GamePlayMode.Multi;
                     GameMain.Instance.GameOption.sessionMode = SessionMode.Local_2P;
-                    nextScene = SceneID.PlayGame;
+                    nextScene = Octagon.SceneID.PlayGame;
                     if (CultureInfo.CurrentCulture.TwoLetterISOLanguageName == "ja")
                     {
                         GameMain.Instance.GameOption.viewTipes = true;
@@ -488,7 +488,7 @@ namespace Octagon.Title
             // v1.5.4 #60
             else if (LeaderBoards.IsPush)
             {
-                nextScene = SceneID.Score;
+                nextScene = Octagon.SceneID.Score;
                 isEnd = true;
             }
             else if (LobbyScene.Enable && LobbyCancel.IsPush || (SerchScene.Enable && SerchCancel.IsPush) || (InviteLobbyScene.Enable && ILobbyCancel.IsPush))
@@ -534,7 +534,7 @@ namespace Octagon.Title
                 // v1.3.0 #43
                 if (Guide.IsTrialMode)
                 {
-                    nextScene = SceneID.GameOver;
+                    nextScene = Octagon.SceneID.GameOver;
                 }
                 else
                 {
@@ -718,7 +718,7 @@ namespace Octagon.Title
                             session.StartGame();
                         }
                         SoundManager.SimplePlay(OctSE.start_push);
-                        nextScene = SceneID.PlayGame;
+                        nextScene = Octagon.SceneID.PlayGame;
                         GameMain.Instance.GameOption.viewTipes = true;
                         isEnd = true;
                     }

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using OctagonLibrary;
 using OctagonLibrary.Graphics;
-using OctagonLibrary.ModelScript;
 using OctagonLibrary.SpriteAnimation;
 using OctagonLibrary.Stage;
 using OctagonLibrary.UI;
@@ -70,7 +69,7 @@ namespace Octagon.Cledit
 
         public CleditScene()
         {
-            sceneID = (int)SceneID.Credit;
+            sceneID = (int)Octagon.SceneID.Cledit;
         }
 
         public override void Initialize()
@@ -195,17 +194,17 @@ namespace Octagon.Cledit
                         int win = GameMain.Instance.CheckGamePad(GameMain.Instance.GameOption.Player[0]);
                         if (SignedInGamer.SignedInGamers.Count == 0 || win == -1)
                         {
-                            NextScene = SceneID.Title;
+                            NextScene = Octagon.SceneID.Title;
                         }
                         else
                         {
                             GameMain.Instance.GameOption.movegametoscore = true;
-                            NextScene = SceneID.Score;
+                            NextScene = Octagon.SceneID.Score;
                         }
                     }
                     else
                     {
-                        NextScene = SceneID.GameOver;
+                        NextScene = Octagon.SceneID.GameOver;
                     }
                     isExiting = true;
                 }
@@ -460,7 +459,7 @@ namespace Octagon.Cledit
                     case StageCommandType.RotField:
                         fieldrotcount = ((StageCommand_RotField)command).count;
                         break;
-                    case StageCommandType.UIEffect:
+                    case StageCommandType.Effect:
                         SetUIEffect(((StageCommand_UIEffect)command).ID);
                         if (((StageCommand_UIEffect)command).ID == 1)
                         {
@@ -470,14 +469,14 @@ namespace Octagon.Cledit
                     case StageCommandType.BGM:
                         SoundManager.Play((OctSE)((StageCommand_BGM)command).ID);
                         break;
-                    case StageCommandType.Color:
+                    case StageCommandType.ColorChange:
                         Field.SetChangeColor(((StageCommand_Color)command).color, ((StageCommand_Color)command).Time);
                         break;
                     case StageCommandType.Wait:
                         IsWait = true;
                         WaitTimer = ((StageCommand_Wait)command).Time;
                         break;
-                    case StageCommandType.SetGoal:
+                    case StageCommandType.FieldBreak:
                         IsFieldBreak = true;
                         break;
                     case StageCommandType.SetText:

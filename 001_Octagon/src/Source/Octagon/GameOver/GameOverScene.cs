@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using OctagonLibrary;
 using OctagonLibrary.UI;
-using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Net;
 
@@ -26,7 +25,7 @@ namespace Octagon.GameOver {
 		private bool prevtrialMode;
 		private bool GameExit;
 
-		private SceneID nextScene = SceneID.Title;
+		private SceneID nextScene = Octagon.SceneID.Title;
 		public SceneID NextScene { get { return nextScene; } }
 
 		private Texture2D blackMatImage;
@@ -113,7 +112,7 @@ namespace Octagon.GameOver {
 			//即タイトル画面に映るように
 			if (prevtrialMode!=Guide.IsTrialMode) {
 				if (!Guide.IsTrialMode) {
-					nextScene = SceneID.Title;
+					nextScene = Octagon.SceneID.Title;
 					isEnd = true;
 				} 
 			}
@@ -169,20 +168,20 @@ namespace Octagon.GameOver {
 			NetworkSession session = GameMain.Instance.NetworkManager.NetworkSession;
 
 			if (ContinueGame.IsPush) {
-				nextScene = SceneID.PlayGame;
+				nextScene = Octagon.SceneID.PlayGame;
 				isEnd = true;
 				PWriter.Write((byte)GamePacketType.Continue);
 			} else if (ExitGame.IsPush) {
 				GameMain.Instance.NetworkManager.Disconnect();
 				GameMain.Instance.GameOption.sessionMode = SessionMode.Unknown;
-				nextScene = SceneID.Title;
+				nextScene = Octagon.SceneID.Title;
 				isEnd = true;
 			}
 
 			//通信対戦時に通信が切れたらタイトルに戻る。
 			if (session==null || session.RemoteGamers.Count==0) {
 				GameMain.Instance.GameOption.sessionMode = SessionMode.Unknown;
-				nextScene = SceneID.Title;
+				nextScene = Octagon.SceneID.Title;
 				GameMain.Instance.NetworkManager.Disconnect();
 				isEnd = true;
 			}
@@ -205,7 +204,7 @@ namespace Octagon.GameOver {
 
 							if (datatype == GamePacketType.Continue) {
 								GameMain.Instance.GameOption.viewTipes = true;
-								nextScene = SceneID.PlayGame;
+								nextScene = Octagon.SceneID.PlayGame;
 								isEnd = true;
 								break;
 							}
@@ -240,7 +239,7 @@ namespace Octagon.GameOver {
 					}
 				}
 			} else if (ReturnToTitle.IsPush) {
-				nextScene = SceneID.Title;
+				nextScene = Octagon.SceneID.Title;
 				isEnd = true;
 			} else if (ExitOctagon.IsPush) {
 				GameExit = true;

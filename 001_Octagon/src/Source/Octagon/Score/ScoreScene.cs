@@ -29,7 +29,7 @@ namespace Octagon.Score {
 		float fadeCount = 1000;
 		float fadeTime = 1000;
 		float alphaTimer = 0;
-		SceneID nextScene = SceneID.Title;
+		SceneID nextScene = Octagon.SceneID.Title;
 		public SceneID NextScene { get { return nextScene; } }
 
 		RankData[] Ranklist = new RankData[10];
@@ -96,7 +96,7 @@ namespace Octagon.Score {
 							notsignedin = true;
 						} else {
 							//シグインしてもダメならスコア画面抜ける
-							nextScene = SceneID.Title;
+							nextScene = Octagon.SceneID.Title;
 							isEnd = true;
 						}
 
@@ -170,23 +170,23 @@ namespace Octagon.Score {
 				if (GameMain.Instance.GameOption.movegametoscore) {
 					viewcount -= gameTime.ElapsedGameTime.Milliseconds;
 					if (viewcount <= 0) {
-						nextScene = SceneID.Title;
+						nextScene = Octagon.SceneID.Title;
 						isEnd = true;
 					}
 					GamePadState gamepad = GamePad.GetState(GameMain.Instance.GameOption.Player[0].Index);
 					GamePadButtons buttons = gamepad.Buttons;
 					if (buttons.A==ButtonState.Pressed) {
-						nextScene = SceneID.Title;
+						nextScene = Octagon.SceneID.Title;
 						isEnd = true;
 					}
 					if (GameMain.Instance.GameOption.Player[1]!=null) {
 						if (GamePad.GetState(GameMain.Instance.GameOption.Player[1].Index).Buttons.A==ButtonState.Pressed) {
-							nextScene = SceneID.Title;
+							nextScene = Octagon.SceneID.Title;
 							isEnd = true;
 						}
 					}
 				}
-				if (ReturnToMenu.State == UIStateType.Selected) {
+				if (ReturnToMenu.State == UIStateType.Push) {
 					//選択された
 					if (!isEnd) {
 						//シーン遷移の準備

@@ -448,7 +448,7 @@ namespace OctagonLibrary.UI
         // Scene遷移処理
         //====================================================
 
-        public void ChangeScene(string scenename, NamedFramePresetType transition)
+        public void ChangeScene(string scenename, NamedFramePresetType transition = NamedFramePresetType.TransTo)
         {
             // 遷移フラグの記録
             this.NextScene = scenename;

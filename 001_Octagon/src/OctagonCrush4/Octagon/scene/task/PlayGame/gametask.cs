@@ -14,9 +14,7 @@ namespace Octagon.PlayGame
 	using OctagonLibrary;
 	using OctagonLibrary.Graphics;
 	using OctagonLibrary.Input;
-	using OctagonLibrary.ParticleComponent;
 	using OctagonLibrary.UI;
-	using OctagonLibrary.Utility;
 	#endregion
 
 	public class GameScene : Scene
@@ -50,7 +48,7 @@ namespace Octagon.PlayGame
 
         private float fadeCount = 1000;
         private float fadeTime = 1000;
-        private SceneID nextScene = SceneID.Title;
+        private SceneID nextScene = Octagon.SceneID.Title;
         public SceneID NextScene { get { return nextScene; } }
 
         PadTrigger padtrigger = new PadTrigger(PlayerIndex.One);
@@ -68,7 +66,7 @@ namespace Octagon.PlayGame
 		#region コンストラクタ
 		public GameScene()
 		{
-			sceneID = (int) SceneID.Game; // 呼び出すデフォルトシーンとして使うために値を入れておく
+			sceneID = (int) Octagon.SceneID.PlayGame; // 呼び出すデフォルトシーンとして使うために値を入れておく
 		}
 		#endregion
 
@@ -156,7 +154,7 @@ namespace Octagon.PlayGame
 
             if (prevtrialMode != Guide.IsTrialMode && Guide.IsTrialMode == false)
             {
-                nextScene = SceneID.Title;
+                nextScene = Octagon.SceneID.Title;
                 tasklist.Clear();
                 isExiting = true;
             }
@@ -217,16 +215,16 @@ namespace Octagon.PlayGame
                     }
                     if (gametask.IsSuccess)
                     {
-                        nextScene = SceneID.Cledit;
+                        nextScene = Octagon.SceneID.Cledit;
                     }
                     else if (SignedInGamer.SignedInGamers.Count == 0 || index == -1)
                     {
-                        nextScene = SceneID.Title;
+                        nextScene = Octagon.SceneID.Title;
                     }
                     else
                     {
                         GameMain.Instance.GameOption.movegametoscore = true; 
-                        nextScene = SceneID.Score;
+                        nextScene = Octagon.SceneID.Score;
                     }
                     tasklist.Clear();
                     isExiting = true;
@@ -293,7 +291,7 @@ namespace Octagon.PlayGame
 
                             if (Guide.IsTrialMode == true)
                             {
-                                nextScene = SceneID.GameOver;
+                                nextScene = Octagon.SceneID.GameOver;
                             }
                             else
                             {
@@ -303,11 +301,11 @@ namespace Octagon.PlayGame
                         else
                             if (gametask.IsSuccess)
                             {
-                                nextScene = SceneID.Cledit;
+                                nextScene = Octagon.SceneID.Cledit;
                             }
                             else
                             {
-                               nextScene = SceneID.GameOver;
+                               nextScene = Octagon.SceneID.GameOver;
                             }
 
 						
@@ -373,7 +371,7 @@ namespace Octagon.PlayGame
             {
                 if (flag == false)
                 {
-                    PauseScene.ChangeScene(null, NamedFramePresetType.None);
+                    PauseScene.ChangeScene(null, NamedFramePresetType.TransTo);
                 }
                 else
                 {
@@ -400,7 +398,7 @@ namespace Octagon.PlayGame
             }
 
             fadeCount = fadeTime /2;
-            if (ExitGame.State == UIStateType.Decided)
+            if (ExitGame.State == UIStateType.Push)
             {
                 PausetoEnd = true;
                 GameEnd = true;
@@ -425,7 +423,7 @@ namespace Octagon.PlayGame
 
             if (session != null)
             {
-                packetWriter.Write((byte)NetworkManager.NetworkMessageType.Sync);
+                packetWriter.Write((byte)GamePacketType.SetPause);
                 packetWriter.Write(isPause);
 
                     foreach (LocalNetworkGamer gamer in session.LocalGamers)
@@ -455,7 +453,7 @@ namespace Octagon.PlayGame
             }
             GameMain.Instance.NetworkManager.Disconnect();
             //ネットワークゲームのエラーでタイトルに戻る
-            nextScene = SceneID.Title;
+            nextScene = Octagon.SceneID.Title;
             tasklist.Clear();
             isExiting = true;
             SoundManager.AllStop();

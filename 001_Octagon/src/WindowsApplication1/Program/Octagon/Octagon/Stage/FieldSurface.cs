@@ -4,11 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using OctagonLibrary;
 using Microsoft.Xna.Framework.Content;
-using OctagonLibrary.Dia;
-using OctagonLibrary.PlayerInput;
 using OctagonLibrary.Character;
-using OctagonLibrary.Script;
-using OctagonLibrary.MapChip;
 
 namespace Octagon.PlayGame
 {

@@ -5,14 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 using Microsoft.Xna.Framework.Input;
 using OctagonLibrary;
-using OctagonLibrary.PlayerInput;
-using OctagonLibrary.Dia;
 using OctagonLibrary.Stage;
-using OctagonLibrary.MapChip;
-using OctagonLibrary.External;
-using OctagonLibrary.Shot;
-using OctagonLibrary.Player;
-using OctagonLibrary.Script;
 using OctagonLibrary.Character;
 using Microsoft.Xna.Framework.Net;
 
@@ -35,7 +28,7 @@ namespace Octagon.PlayGame
             if (GameMain.Instance.GameOption.sessionMode == SessionMode.Client)
             {
                 field = new Field("model/fields01", "model/fields02", "model/surface1");
-                GameTask.Instance.Player2.CreatePlayer();
+                GameTask.Instance.Player2.CreatePlayer(null);
             }
         }
 
@@ -176,37 +169,37 @@ namespace Octagon.PlayGame
             StageCommandType cmdtype = (StageCommandType)PReader.ReadByte();
             switch (cmdtype)
             {
-                case StageCommandType.CommandFieldRot:
+                case StageCommandType.RotField:
                     fieldrotcount = PReader.ReadInt32();
                     GameTask.Instance.AddLevel();
                     break;
-                case StageCommandType.CommandBreakField:
+                case StageCommandType.FieldBreak:
                     GameTask.Instance.IsFieldBreak = true;
                     GameTask.Instance.AddLevel();
                     break;
-                case StageCommandType.CommandCameraMove:
+                case StageCommandType.BossCamMode:
                     GameTask.Instance.Camera.IsCameraMove = PReader.ReadBoolean();
                     break;
-                case StageCommandType.CommandCharaUIEffect:
+                case StageCommandType.Effect:
                     GameTask.Instance.SetUIEffect(PReader.ReadByte());
                     break;
-                case StageCommandType.CommandSE:
+                case StageCommandType.BGM:
                     SoundManager.Play((OctSE)PReader.ReadByte());
                     break;
-                case StageCommandType.CommandFieldColor:
+                case StageCommandType.ColorChange:
                     Field.SetChangeColor(PReader.ReadVector3(), PReader.ReadInt32());
                     break;
-                case StageCommandType.CommandRespawns:
-                case StageCommandType.CommandSpawns:
-                case StageCommandType.CommandIntervals:
+                case StageCommandType.CheckLoop:
+                case StageCommandType.CreateGroup:
+                case StageCommandType.Wait:
                     break;
-                case StageCommandType.CommandSetFadeValue:
+                case StageCommandType.Fade:
                     byte startValue = PReader.ReadByte();
                     byte endValue = PReader.ReadByte();
                     int frame = PReader.ReadUInt16();
                     GameTask.Instance.SetFade(startValue,endValue,frame);
                     break;
-                case StageCommandType.CommandSetPlayerPos:
+                case StageCommandType.Player:
                     HalfVector2 ExactPos = new HalfVector2();
                     ExactPos.PackedValue = reader.ReadUInt32();
                     Vector3 Position = new Vector3(ExactPos.ToVector2(),0);
@@ -218,11 +211,11 @@ namespace Octagon.PlayGame
                         GameTask.Instance.Player2.PlayerObject.State.Angle = 0;
                     }
                     break;
-                case StageCommandType.CommandEventTime:
+                case StageCommandType.SetText:
                     break;
-                case StageCommandType.CommandEventEnd:
+                case StageCommandType.Clear:
                     break;
-                case StageCommandType.CommandPlayerInput:
+                case StageCommandType.PadLock:
                     bool on = reader.ReadBoolean();
                     GameTask.Instance.Player1.IsInput = on;
                     GameTask.Instance.Player2.IsInput = on;
