@@ -53,14 +53,15 @@ namespace Microsoft.Xna.Framework
             UnloadContent();
         }
 
-        // 一フレーム分の Update と Draw (テストは待たずにこれを呼ぶ)
-        public void Tick()
+        // 一フレーム分の Update と Draw (テストは待たずにこれを呼ぶ)。Exit() の後は false
+        public bool Tick()
         {
             if (!initialized)
             {
                 initialized = true;
                 Initialize();
             }
+            Input.Terminal.Poll();
             totalGameTime += step;
             GameTime gameTime = new GameTime(totalGameTime, step);
             Update(gameTime);
@@ -69,6 +70,7 @@ namespace Microsoft.Xna.Framework
                 Draw(gameTime);
                 Screen.Present();
             }
+            return !exiting;
         }
 
         public void Exit()

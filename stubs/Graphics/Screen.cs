@@ -1,5 +1,6 @@
 // Stand-in for XNA 3.1: the screen. Nothing is drawn; the texts a frame draws with SpriteBatch.DrawString are written
-// to standard output as one block whenever they differ from the previous frame's.
+// to standard output as one block whenever they differ from the previous frame's, a line for each height on the
+// screen, left to right.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,31 +9,41 @@ namespace Microsoft.Xna.Framework.Graphics
 {
     static class Screen
     {
-        static List<string> frameTexts = new List<string>();
-        static List<string> shownTexts = new List<string>();
+        static SortedDictionary<int, SortedDictionary<float, string>> frameLines = new SortedDictionary<int, SortedDictionary<float, string>>();
+        static string shown = "";
 
-        internal static void DrawString(string text)
+        internal static void DrawString(string text, Vector2 position)
         {
-            lock (frameTexts)
+            if (string.IsNullOrWhiteSpace(text))
             {
-                frameTexts.Add(text);
+                return;
+            }
+            lock (frameLines)
+            {
+                SortedDictionary<float, string> line;
+                if (!frameLines.TryGetValue((int)position.Y, out line))
+                {
+                    line = new SortedDictionary<float, string>();
+                    frameLines.Add((int)position.Y, line);
+                }
+                string before;
+                line.TryGetValue(position.X, out before);
+                line[position.X] = before == null ? text : before + " " + text;
             }
         }
 
         internal static void Present()
         {
-            lock (frameTexts)
+            lock (frameLines)
             {
-                if (!frameTexts.SequenceEqual(shownTexts))
+                string frame = string.Join(Environment.NewLine, frameLines.Values.Select(line => string.Join("  ", line.Values)));
+                if (frame != shown)
                 {
                     Console.WriteLine("----");
-                    foreach (string text in frameTexts)
-                    {
-                        Console.WriteLine(text);
-                    }
-                    shownTexts = frameTexts;
+                    Console.WriteLine(frame);
+                    shown = frame;
                 }
-                frameTexts = new List<string>();
+                frameLines.Clear();
             }
         }
     }

@@ -15,7 +15,7 @@ namespace Octagon.Tests.Library
     {
         public static ContentManager Content()
         {
-            return new ContentManager(null, "Content");
+            return new ContentManager(null, "TestContent");
         }
 
         public static GameTime Frame()

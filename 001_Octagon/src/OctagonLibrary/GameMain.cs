@@ -251,7 +251,7 @@ namespace Octagon
 							ChangeNextScene();
 						}
 					}
-					if(ActiveScene != null)
+					if(ActiveScene != null && LoadThread == null)
 					{
 						ActiveScene.Update(gameTime);
 					}
