@@ -12,7 +12,7 @@ namespace Microsoft.Xna.Framework
 {
     public class Game : IDisposable
     {
-        static readonly TimeSpan step = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
+        static readonly TimeSpan step = TimeSpan.FromTicks(166667);     // XNA の 1/60 秒
         TimeSpan totalGameTime;
         bool initialized;
         bool exiting;

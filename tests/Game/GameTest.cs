@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -105,6 +106,12 @@ namespace Octagon.Tests.Game
 
         public virtual void Dispose()
         {
+            // 次のテストの GameMain に触れないよう、場面を読み込み中のスレッドを待つ
+            Thread loading = (Thread)typeof(GameMain).GetField("LoadThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            if (loading != null)
+            {
+                loading.Join(10000);
+            }
             Console.SetOut(console);
             if (Directory.Exists(StorageFolder))
             {

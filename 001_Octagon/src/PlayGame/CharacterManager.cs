@@ -87,6 +87,7 @@ namespace Octagon.PlayGame
 
         public void Reset()
         {//スタックにすべてをつなげる
+            StackTop = null;
             for (int i = 0; i < CharaList.Length; i++)
             {
                 CharaList[i].Next = StackTop;

@@ -41,6 +41,7 @@ namespace Octagon.PlayGame {
             Target = null;
             comboui = null;
             comboLevel = 0;
+            ScoreBonus = 10.0f;
 
             isActive = !isActive;
         }

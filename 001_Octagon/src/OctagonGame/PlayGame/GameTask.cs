@@ -283,6 +283,7 @@ namespace Octagon.PlayGame
                 if (maxchain < value)
                 {
                     maxchain = value;
+                    TotalMaxChain = value;
                     NetworkSession session = GameMain.Instance.NetworkManager.NetworkSession;
                     if (session != null)
                     {
@@ -1373,7 +1374,7 @@ namespace Octagon.PlayGame
             resultscreen.TotalBonusValue.Value = resultscreen.StageBossScoreValue.Value +
                 resultscreen.MaxChainScoreValue.Value + resultscreen.TimeScoreValue.Value;
 
-            totalmaxchain = maxchain;
+            TotalMaxChain = maxchain;
 
             bossscore = 0;
             bossdestroy = 0;
