@@ -22,6 +22,7 @@ namespace Microsoft.Xna.Framework
             Services = new GameServiceContainer();
             Components = new GameComponentCollection();
             Content = new ContentManager(Services);
+            Screen.Clear();
         }
 
         public GameServiceContainer Services { get; private set; }

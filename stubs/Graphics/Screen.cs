@@ -32,6 +32,16 @@ namespace Microsoft.Xna.Framework.Graphics
             }
         }
 
+        // 新しい Game は何も出ていない画面から始まる
+        internal static void Clear()
+        {
+            lock (frameLines)
+            {
+                frameLines.Clear();
+                shown = "";
+            }
+        }
+
         internal static void Present()
         {
             lock (frameLines)

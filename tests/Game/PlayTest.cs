@@ -32,7 +32,7 @@ namespace Octagon.Tests.Game
             Guide.SimulateTrialMode = !paid;
             Assert.True(UntilShown("Press Start"));
             Press(Buttons.Start);
-            Assert.True(UntilShown("Single Player"));
+            Assert.True(UntilShown("Single Player"), Output);
         }
 
         /// <summary>一人プレイを始め、プレイヤーが出るまで進める</summary>

@@ -179,7 +179,7 @@ namespace Octagon.GameOver {
 			}
 
 			//通信対戦時に通信が切れたらタイトルに戻る。
-			if (session==null || session.RemoteGamers.Count==0) {
+			if (GameMain.Instance.GameOption.playMode == GamePlayMode.MultiLive && (session==null || session.RemoteGamers.Count==0)) {
 				GameMain.Instance.GameOption.sessionMode = SessionMode.Unknown;
 				nextScene = Octagon.SceneID.Title;
 				GameMain.Instance.NetworkManager.Disconnect();

@@ -119,7 +119,7 @@ namespace Octagon.PlayGame
 			gametask.Dispose();
             content.Unload();
 			content.Dispose();
-            GameMain.Instance.SetNeedGamePad(1);
+            GameMain.Instance.SetNeedGamePad(GameMain.Instance.GameOption.playMode == GamePlayMode.Multi ? 2 : 1);
 			base.Destroy(); // 子の Destroy を最後に呼ぶ方式
 		}
 		#endregion
