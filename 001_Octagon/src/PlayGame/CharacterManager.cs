@@ -246,8 +246,9 @@ namespace Octagon.PlayGame
             PacketWriter writer = GameTask.Instance.PacketWriter;
             if (session != null)
             {
-                for (CharacterObject work = ActiveCharaTop; work != null && work.State.type != CharacterType.Powerup; work = work.Next)
+                for (CharacterObject work = ActiveCharaTop; work != null; work = work.Next)
                 {
+                    if (work.State.type == CharacterType.Powerup) continue;
                     writer.Write((byte)GamePacketType.UpdateObj);
                     writer.Write((byte)(work.State.id));
                     writer.Write((byte)(work.State.State));
@@ -450,6 +451,7 @@ namespace Octagon.PlayGame
                             work.Controler.Reset();
                             work.Controler = null;
                         }
+                        work.State.State = CharacterStateType.Destroy;
                         work.IsActive = false;
                     }
                     break;

@@ -1318,16 +1318,9 @@ namespace Octagon.PlayGame
             if (session != null)
             {
                 packetWriter.Write((Byte)GamePacketType.SyncUI);
-                if (session.IsHost && Player1.IsActive)
-                {
-                    packetWriter.Write((UInt16)Player1.Score);
-                    packetWriter.Write((Byte)Player1.Bomb);
-                }
-                else if (Player2.IsActive)
-                {
-                    packetWriter.Write((UInt16)Player2.Score);
-                    packetWriter.Write((Byte)Player2.Bomb);
-                }
+                PlayerInfo player = session.IsHost ? Player1 : Player2;
+                packetWriter.Write((Int32)player.Score);
+                packetWriter.Write((Byte)player.Bomb);
             }
         }
 

@@ -681,7 +681,7 @@ namespace Octagon.Title
                     }
                     else
                     {
-                        if (session.SessionState == NetworkSessionState.Lobby)
+                        if (session.SessionState == NetworkSessionState.Lobby && session.IsHost)
                         {
                             session.ResetReady();
                         }
@@ -766,7 +766,7 @@ namespace Octagon.Title
                 GameMain.Instance.NetworkManager.CreateSystemLink(option, SignedInGamer.SignedInGamers[index]);
             }
 
-            if (GameMain.Instance.NetworkManager.IsTagError || index == -1)
+            if (GameMain.Instance.NetworkManager.IsError || index == -1)
             {
                 string title = GameMain.Instance.LocalizedText["error5"];
                 string discription = GameMain.Instance.LocalizedText["error1"];
@@ -801,7 +801,7 @@ namespace Octagon.Title
                 GameMain.Instance.NetworkManager.FindSystemLink(new SessionOption(), SignedInGamer.SignedInGamers[index]);
             }
 
-            if (!GameMain.Instance.NetworkManager.IsError || index == -1)
+            if (!GameMain.Instance.NetworkManager.IsError && index != -1)
             {
                 SerchScene.ChangeScene("Lobby");
                 GameMain.Instance.GameOption.playMode = GamePlayMode.MultiLive;

@@ -168,7 +168,7 @@ namespace Octagon.PlayGame
 			if (!startcheck || error)
 				return;
 
-            if (!Guide.IsVisible && !gametask.isEndGame &&
+            if (!Guide.IsVisible && !gametask.isEndGame && !GameEnd &&
                 GameMain.Instance.GameOption.playMode == GamePlayMode.MultiLive)
             {
                 if (GameMain.Instance.NetworkManager.NetworkSession == null ||

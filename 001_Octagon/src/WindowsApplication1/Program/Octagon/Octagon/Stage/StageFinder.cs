@@ -97,20 +97,10 @@ namespace Octagon.PlayGame
                             GameTask.Instance.SyncShield(PReader.ReadByte(), PReader.ReadByte());
                             break;
                         case GamePacketType.SyncUI:
-                            if (GameMain.Instance.GameOption.sessionMode == SessionMode.Client && GameTask.Instance.Player1.IsActive)
-                            {
-                                //クライント
-                                GameTask.Instance.Player1.Score = PReader.ReadUInt16();
-                                GameTask.Instance.Player1.Bomb = PReader.ReadByte();
-                            }
-                            else
-                            {
-                                if (GameTask.Instance.Player2.IsActive)
-                                {
-                                    GameTask.Instance.Player2.Score = PReader.ReadUInt16();
-                                    GameTask.Instance.Player2.Bomb = PReader.ReadByte();
-                                }
-                            }
+                            //クライントはホストのプレイヤー1、ホストはクライアントのプレイヤー2
+                            PlayerInfo player = GameMain.Instance.GameOption.sessionMode == SessionMode.Client ? GameTask.Instance.Player1 : GameTask.Instance.Player2;
+                            player.Score = PReader.ReadInt32();
+                            player.Bomb = PReader.ReadByte();
                             break;
                         case GamePacketType.UpdateShield:
                             GameTask.Instance.SetShield(PReader.ReadSByte());
