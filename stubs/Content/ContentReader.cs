@@ -202,9 +202,9 @@ namespace Microsoft.Xna.Framework.Content
                     effect.SpecularPower = Float();
                     parts.Add(new ModelMeshPart(effect));
                 }
-                meshes.Add(new ModelMesh(name, parentBone, new ModelMeshPartCollection(parts)));
+                meshes.Add(new ModelMesh(name, parentBone, parts.AsReadOnly()));
             }
-            Model model = new Model(new ModelBoneCollection(bones), new ModelMeshCollection(meshes));
+            Model model = new Model(bones.AsReadOnly(), meshes.AsReadOnly());
             model.Tag = ReadObject<object>();
             return model;
         }

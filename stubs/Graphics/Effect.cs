@@ -10,13 +10,13 @@ namespace Microsoft.Xna.Framework.Graphics
         public Effect(GraphicsDevice graphicsDevice)
         {
             GraphicsDevice = graphicsDevice;
-            Parameters = new EffectParameterCollection();
-            Techniques = new EffectTechniqueCollection();
+            Parameters = new EffectCollection<EffectParameter>();
+            Techniques = new EffectCollection<EffectTechnique>();
         }
 
         public GraphicsDevice GraphicsDevice { get; private set; }
-        public EffectParameterCollection Parameters { get; private set; }
-        public EffectTechniqueCollection Techniques { get; private set; }
+        public EffectCollection<EffectParameter> Parameters { get; private set; }
+        public EffectCollection<EffectTechnique> Techniques { get; private set; }
         public EffectTechnique CurrentTechnique { get; set; }
 
         public void Begin()
@@ -46,25 +46,6 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public class EffectParameterCollection
-    {
-        Dictionary<string, EffectParameter> parameters = new Dictionary<string, EffectParameter>();
-
-        public EffectParameter this[string name]
-        {
-            get
-            {
-                EffectParameter parameter;
-                if (!parameters.TryGetValue(name, out parameter))
-                {
-                    parameter = new EffectParameter();
-                    parameters.Add(name, parameter);
-                }
-                return parameter;
-            }
-        }
-    }
-
     public class EffectTechnique
     {
         public EffectTechnique()
@@ -75,21 +56,22 @@ namespace Microsoft.Xna.Framework.Graphics
         public EffectPassCollection Passes { get; private set; }
     }
 
-    public class EffectTechniqueCollection
+    // 名前で引くと、まだなければ作る: プレースホルダーのエフェクトはどの名前にも答える
+    public class EffectCollection<T> where T : new()
     {
-        Dictionary<string, EffectTechnique> techniques = new Dictionary<string, EffectTechnique>();
+        Dictionary<string, T> items = new Dictionary<string, T>();
 
-        public EffectTechnique this[string name]
+        public T this[string name]
         {
             get
             {
-                EffectTechnique technique;
-                if (!techniques.TryGetValue(name, out technique))
+                T item;
+                if (!items.TryGetValue(name, out item))
                 {
-                    technique = new EffectTechnique();
-                    techniques.Add(name, technique);
+                    item = new T();
+                    items.Add(name, item);
                 }
-                return technique;
+                return item;
             }
         }
     }

@@ -7,14 +7,14 @@ namespace Microsoft.Xna.Framework.Graphics
 {
     public class Model
     {
-        public Model(ModelBoneCollection bones, ModelMeshCollection meshes)
+        public Model(ReadOnlyCollection<ModelBone> bones, ReadOnlyCollection<ModelMesh> meshes)
         {
             Bones = bones;
             Meshes = meshes;
         }
 
-        public ModelBoneCollection Bones { get; private set; }
-        public ModelMeshCollection Meshes { get; private set; }
+        public ReadOnlyCollection<ModelBone> Bones { get; private set; }
+        public ReadOnlyCollection<ModelMesh> Meshes { get; private set; }
         public ModelBone Root { get { return Bones[0]; } }
         public object Tag { get; set; }
 
@@ -44,16 +44,9 @@ namespace Microsoft.Xna.Framework.Graphics
         public Matrix Transform { get; set; }
     }
 
-    public class ModelBoneCollection : ReadOnlyCollection<ModelBone>
-    {
-        public ModelBoneCollection(IList<ModelBone> bones) : base(bones)
-        {
-        }
-    }
-
     public class ModelMesh
     {
-        public ModelMesh(string name, ModelBone parentBone, ModelMeshPartCollection meshParts)
+        public ModelMesh(string name, ModelBone parentBone, ReadOnlyCollection<ModelMeshPart> meshParts)
         {
             Name = name;
             ParentBone = parentBone;
@@ -62,17 +55,10 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public string Name { get; private set; }
         public ModelBone ParentBone { get; private set; }
-        public ModelMeshPartCollection MeshParts { get; private set; }
+        public ReadOnlyCollection<ModelMeshPart> MeshParts { get; private set; }
         public object Tag { get; set; }
         public VertexBuffer VertexBuffer { get; private set; }
         public IndexBuffer IndexBuffer { get; private set; }
-    }
-
-    public class ModelMeshCollection : ReadOnlyCollection<ModelMesh>
-    {
-        public ModelMeshCollection(IList<ModelMesh> meshes) : base(meshes)
-        {
-        }
     }
 
     public class ModelMeshPart
@@ -93,13 +79,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public int StreamOffset { get; private set; }
         public int VertexStride { get; private set; }
         public VertexDeclaration VertexDeclaration { get; private set; }
-    }
-
-    public class ModelMeshPartCollection : ReadOnlyCollection<ModelMeshPart>
-    {
-        public ModelMeshPartCollection(IList<ModelMeshPart> parts) : base(parts)
-        {
-        }
     }
 
     public class BasicEffect : Effect

@@ -228,7 +228,6 @@ namespace Microsoft.Xna.Framework.Net
 
     public enum NetworkSessionEndReason
     {
-        ClientSignedOut,
         HostEndedSession,
         Disconnected,
     }

@@ -23,8 +23,6 @@ namespace Microsoft.Xna.Framework.Net
 {
     public class NetworkSession : IDisposable
     {
-        const int MaxLocalGamers = 4;
-        const int MaxSessionGamers = 31;
         const int ConnectTimeout = 500;
         const int QueryTimeout = 1000;
         const int JoinTimeout = 5000;
@@ -72,15 +70,7 @@ namespace Microsoft.Xna.Framework.Net
 
         public static NetworkSession Create(NetworkSessionType sessionType, IEnumerable<SignedInGamer> localGamers, int maxGamers, int privateGamerSlots, NetworkSessionProperties sessionProperties)
         {
-            List<SignedInGamer> gamers = CheckLocalGamers(localGamers);
-            if (maxGamers < 2 || maxGamers > MaxSessionGamers || maxGamers < gamers.Count)
-            {
-                throw new ArgumentOutOfRangeException("maxGamers");
-            }
-            if (privateGamerSlots < 0 || privateGamerSlots > maxGamers)
-            {
-                throw new ArgumentOutOfRangeException("privateGamerSlots");
-            }
+            List<SignedInGamer> gamers = new List<SignedInGamer>(localGamers);
             int port = Link.Port;
             TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             try
@@ -108,7 +98,7 @@ namespace Microsoft.Xna.Framework.Net
 
         public static AvailableNetworkSessionCollection Find(NetworkSessionType sessionType, IEnumerable<SignedInGamer> localGamers, NetworkSessionProperties searchProperties)
         {
-            List<SignedInGamer> gamers = CheckLocalGamers(localGamers);
+            List<SignedInGamer> gamers = new List<SignedInGamer>(localGamers);
             List<AvailableNetworkSession> found = new List<AvailableNetworkSession>();
             int port = Link.Port;
             Link link = Link.Connect(port, ConnectTimeout);
@@ -131,10 +121,6 @@ namespace Microsoft.Xna.Framework.Net
 
         public static NetworkSession Join(AvailableNetworkSession availableSession)
         {
-            if (availableSession == null)
-            {
-                throw new ArgumentNullException("availableSession");
-            }
             Link link = Link.Connect(availableSession.Port, ConnectTimeout);
             if (link == null)
             {
@@ -361,28 +347,6 @@ namespace Microsoft.Xna.Framework.Net
                     return disposed;
                 }
             }
-        }
-
-        static List<SignedInGamer> CheckLocalGamers(IEnumerable<SignedInGamer> localGamers)
-        {
-            if (localGamers == null)
-            {
-                throw new ArgumentNullException("localGamers");
-            }
-            List<SignedInGamer> gamers = new List<SignedInGamer>();
-            foreach (SignedInGamer gamer in localGamers)
-            {
-                if (gamer == null)
-                {
-                    throw new ArgumentException("A local gamer is null.", "localGamers");
-                }
-                gamers.Add(gamer);
-            }
-            if (gamers.Count == 0 || gamers.Count > MaxLocalGamers)
-            {
-                throw new ArgumentOutOfRangeException("localGamers");
-            }
-            return gamers;
         }
 
         void AddLocal(LocalNetworkGamer gamer)
