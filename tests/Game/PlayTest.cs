@@ -51,8 +51,19 @@ namespace Octagon.Tests.Game
 
         protected List<CharacterObject> Objects(CharacterType type)
         {
+            return Objects(Task.CharaManager.ActiveObjectTop, type);
+        }
+
+        /// <summary>ネットワークの相手のキャラクターの写し</summary>
+        protected List<CharacterObject> RemoteObjects(CharacterType type)
+        {
+            return Objects(Task.CharaManager.RemotoObjectTop, type);
+        }
+
+        static List<CharacterObject> Objects(CharacterObject top, CharacterType type)
+        {
             var list = new List<CharacterObject>();
-            for (var o = Task.CharaManager.ActiveObjectTop; o != null; o = (CharacterObject)next.GetValue(o))
+            for (var o = top; o != null; o = (CharacterObject)next.GetValue(o))
             {
                 if (o.State.type == type && o.IsActive)
                 {

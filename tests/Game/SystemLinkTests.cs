@@ -109,20 +109,6 @@ namespace Octagon.Tests.Game
             Assert.True(UntilPeerShows("2P"));
         }
 
-        CharacterObject[] Remote(CharacterType type)
-        {
-            var next = typeof(CharacterObject).GetField("Next", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            var list = new System.Collections.Generic.List<CharacterObject>();
-            for (var o = Task.CharaManager.RemotoObjectTop; o != null; o = (CharacterObject)next.GetValue(o))
-            {
-                if (o.IsActive && o.State.type == type)
-                {
-                    list.Add(o);
-                }
-            }
-            return list.ToArray();
-        }
-
         [Fact]
         public void ALobbyCreatedOnOneProgramIsFoundByQuickMatchAndRedyOnBothStartsTheGame()
         {
@@ -137,8 +123,8 @@ namespace Octagon.Tests.Game
         public void TheHostsEnemiesShotsKillsShieldScoresAndPauseReachTheOtherSide()
         {
             StartMatch();
-            Assert.True(Until(() => Remote(CharacterType.Enemy).Length == 4, 3000));
-            CharacterObject red = Remote(CharacterType.Enemy).Single(e => e.State.color == CharcterColor.Red);
+            Assert.True(Until(() => RemoteObjects(CharacterType.Enemy).Count == 4, 3000));
+            CharacterObject red = RemoteObjects(CharacterType.Enemy).Single(e => e.State.color == CharcterColor.Red);
 
             Task.Player2.PlayerObject.State.Position = new Vector3(red.State.Position.X, 10, red.State.Position.Z + 20);
             Hold(Buttons.A, 3);
