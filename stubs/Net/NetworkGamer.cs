@@ -75,10 +75,6 @@ namespace Microsoft.Xna.Framework.Net
 
         public void SendData(PacketWriter data, SendDataOptions options)
         {
-            if (data == null)
-            {
-                throw new ArgumentNullException("data");
-            }
             data.Flush();
             MemoryStream memory = (MemoryStream)data.BaseStream;
             byte[] packet = memory.ToArray();
@@ -89,10 +85,6 @@ namespace Microsoft.Xna.Framework.Net
 
         public int ReceiveData(PacketReader data, out NetworkGamer sender)
         {
-            if (data == null)
-            {
-                throw new ArgumentNullException("data");
-            }
             KeyValuePair<NetworkGamer, byte[]> packet = new KeyValuePair<NetworkGamer, byte[]>(null, new byte[0]);
             lock (received)
             {
