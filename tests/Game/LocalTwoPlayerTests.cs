@@ -49,15 +49,23 @@ namespace Octagon.Tests.Game
         }
 
         [Fact]
-        public void RedyStartsStage2WithBothPlayersOnTheirOwnPadsSharingOneShield()
+        public void RedyStartsStage2WhereABlueShotEndsWave1AndBothPlayersShareOneShield()
         {
             StartLocalGame();
             Assert.Equal(GamePlayMode.Multi, Game.GameOption.playMode);
             Assert.Contains("2P", Screen);
-            Assert.True(Until(() => Objects(CharacterType.Enemy).Any(e => e.State.detailes == CharacterDetailesType.Enemy_t1)));
+            Assert.True(Until(() => Objects(CharacterType.Enemy).Count(e => e.State.State == CharacterStateType.Action) == 4));
+            CharacterObject box = Objects(CharacterType.Enemy).Single(e => e.State.detailes == CharacterDetailesType.Enemy_t1);
+            Objects(CharacterType.Enemy).Where(e => e != box).ToList().ForEach(e => e.ChangeState(CharacterStateType.Destroy));
+
+            GamePad.SetState(PlayerIndex.Two, new GamePadState(new Vector2(1, 0), Vector2.Zero, 0, 0));
+            Frames(10);
+            GamePad.SetState(PlayerIndex.Two, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.B));
+            Frames(3);
+            Release(PlayerIndex.Two);
+            Assert.True(Until(() => IsDestroyed(box), 120));
+            Assert.True(Until(() => Objects(CharacterType.Enemy).Any(e => e.State.detailes == CharacterDetailesType.Boss2), 1000));
             HoldScript();
-            Task.StageManager.AllDestroy();
-            Assert.True(Until(() => Objects(CharacterType.Enemy).Count == 0));
 
             Vector3 start1 = Task.Player1.PlayerObject.State.Position;
             Vector3 start2 = Task.Player2.PlayerObject.State.Position;
