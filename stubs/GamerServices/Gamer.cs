@@ -1,5 +1,5 @@
-// Stand-in for XNA 3.1: gamers and sign-in (Xbox LIVE, plain stand-in). Profiles are local and offline, a plain
-// gamertag per pad; none is signed in to LIVE and none has friends.
+// Stand-in for XNA 3.1: gamers and sign-in (Xbox LIVE, plain stand-in). Profiles are local, a plain gamertag per
+// pad; each is signed in to LIVE, and none has friends or gets invites.
 using System.Collections.ObjectModel;
 
 namespace Microsoft.Xna.Framework.GamerServices
@@ -22,7 +22,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         }
 
         public PlayerIndex PlayerIndex { get; private set; }
-        public bool IsSignedInToLive { get { return false; } }
+        public bool IsSignedInToLive { get { return true; } }
 
         public FriendCollection GetFriends()
         {

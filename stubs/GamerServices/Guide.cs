@@ -1,5 +1,5 @@
 // Stand-in for XNA 3.1: the Guide (Xbox LIVE services and purchase, plain stand-ins).
-// - ShowSignIn signs in a local, offline profile for each of the first panes connected pads that has none.
+// - ShowSignIn signs in a local profile, signed in to LIVE, for each of the first panes connected pads that has none.
 // - A message box is written to standard output and completes with its focused button; the storage selector gives
 //   a connected StorageDevice. Both complete at the next GamerServicesComponent update, where their callbacks run.
 // - Purchase: IsTrialMode answers unpaid (true). Only a test's own call to SimulateTrialMode may change it;

@@ -32,15 +32,14 @@ namespace Octagon.Tests.Game
         }
 
         [Fact]
-        public void UnlockAsksForALiveSignInAndBuysNothing()
+        public void UnlockReachesTheMarketplaceWhichBuysNothing()
         {
             ToMainMenu();
             Choose("Unlock Full Game");
             Frames(30);
 
-            Assert.True(Game.NeedSigneinCheck);
+            Assert.Contains("[Marketplace]", Output);
             Assert.True(Guide.IsTrialMode);
-            Assert.DoesNotContain("[Marketplace]", Output);
             Assert.Contains("Unlock Full Game", Screen);
         }
 
@@ -52,6 +51,7 @@ namespace Octagon.Tests.Game
             Assert.True(UntilShown("Thank you for playing"));
 
             Choose("Purchase");
+            Assert.Contains("[Marketplace]", Output);
             Assert.True(Guide.IsTrialMode);
             Choose("Return to Title");
             Assert.True(UntilShown("Press Start"));
