@@ -60,9 +60,7 @@ namespace Octagon.Tests.Game
 
             GamePad.SetState(PlayerIndex.Two, new GamePadState(new Vector2(1, 0), Vector2.Zero, 0, 0));
             Frames(10);
-            GamePad.SetState(PlayerIndex.Two, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.B));
-            Frames(3);
-            Release(PlayerIndex.Two);
+            Press(Buttons.B, PlayerIndex.Two);
             Assert.True(Until(() => IsDestroyed(box), 120));
             Assert.True(Until(() => Objects(CharacterType.Enemy).Any(e => e.State.detailes == CharacterDetailesType.Boss2), 1000));
             HoldScript();
