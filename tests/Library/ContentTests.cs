@@ -38,6 +38,14 @@ namespace Octagon.Tests.Library
         }
 
         [Fact]
+        public void SettingATextThroughTheIndexerReplacesIt()
+        {
+            LocalizedTextDictionary text = LoadText("fr-FR");
+            text["start"] = "Play";
+            Assert.Equal("Play", text["start"]);
+        }
+
+        [Fact]
         public void TheStageScriptHoldsItsGroupsAndEveryCommandType()
         {
             StageScriptData stage = LibraryTest.Content().Load<StageScriptData>("Stage/Script");

@@ -12,6 +12,19 @@ namespace Octagon.Tests.Library
         UIManager manager = new UIManager(new GraphicsDevice(1280, 720));
         UISceneAdapter menu;
 
+        class Probe : UINodeAdapter
+        {
+            public Probe(NodeData node)
+                : base(node)
+            {
+            }
+
+            public Color Drawn
+            {
+                get { return DrawColor; }
+            }
+        }
+
         public UITests()
         {
             var content = LibraryTest.Content();
@@ -59,6 +72,127 @@ namespace Octagon.Tests.Library
             menu.Adapters["Options"].Enable = false;
             menu.ChangeFocus("Options", UINaviType.Right);
             Assert.Equal("Start", menu.Focus.NodeData.Name);
+
+            menu.Adapters["Options"].NodeData.NaviLeft = "Start";
+            menu.Adapters["Start"].Enable = false;
+            var change = System.Threading.Tasks.Task.Run(() => menu.ChangeFocus("Start", UINaviType.Left));
+            Assert.True(change.Wait(1000));
+        }
+
+        [Fact]
+        public void ADisabledButtonHandsOnTheFocusAndIsNotPushed()
+        {
+            var start = (UIButtonNodeAdapter)menu.Adapters["Start"];
+            start.Enable = false;
+            Press(Buttons.A);
+
+            Assert.Equal("Exit", menu.Focus.NodeData.Name);
+            Assert.False(start.IsPush);
+        }
+
+        [Fact]
+        public void AnAlphaKeyKeepsTheTintAndTheFadeReachesTheChildren()
+        {
+            UIData uidata = menu.NodeData.UIData;
+            var fade = new TimeLineData();
+            fade.Name = "Fade";
+            var key = new KeyFrameData();
+            key.Alpha = 0.5f;
+            fade.KeyFrames.Add(key);
+            uidata.AddTimeLineData(fade);
+            var data = new NodeData(uidata);
+            data.TimeLine = "Fade";
+            var parent = new Probe(data);
+            parent.Root = menu;
+            parent.Color = new Color(255, 0, 0);
+            var child = new Probe(new NodeData(uidata));
+            child.Parent = parent;
+            parent.Update(LibraryTest.Frame());
+            child.Update(LibraryTest.Frame());
+
+            Assert.Equal(new Color(255, 0, 0, 127), parent.Drawn);
+            Assert.Equal(new Color(255, 0, 0, 127), child.Drawn);
+        }
+
+        [Fact]
+        public void ALinearKeyHandsTheSceneToTheNextKeysEnableNearItsEnd()
+        {
+            UIData uidata = menu.NodeData.UIData;
+            var open = new TimeLineData();
+            open.Name = "Open";
+            var closed = new KeyFrameData();
+            closed.InterpolationType = InterpolationType.Liner;
+            closed.Enable = false;
+            var opened = new KeyFrameData();
+            opened.InterpolationType = InterpolationType.Liner;
+            opened.Time = 100;
+            open.KeyFrames.Add(closed);
+            open.KeyFrames.Add(opened);
+            uidata.AddTimeLineData(open);
+            var data = new NodeData(uidata);
+            data.TimeLine = "Open";
+            var node = new Probe(data);
+            node.Root = menu;
+            menu.Timer = 95;
+            node.Update(LibraryTest.Frame());
+
+            Assert.True(menu.IsEnable);
+        }
+
+        [Fact]
+        public void ACounterTooBigForItsDigitsIsStillDrawn()
+        {
+            UIData uidata = menu.NodeData.UIData;
+            var number = new SkinData(uidata);
+            number.Name = "Number";
+            for (int i = 0; i < 10; i++)
+            {
+                var digit = new ImageNode(uidata);
+                digit.Name = i.ToString();
+                digit.Parts = "button";
+                number.Nodes.Add(digit);
+            }
+            uidata.AddSkinData(number);
+            var data = new CounterNode(uidata);
+            data.Skins = "Number";
+            var counter = new UICounterNodeAdapter(data);
+            counter.Value = 100;
+
+            counter.Draw(LibraryTest.Frame(), new SpriteBatch(new GraphicsDevice(1280, 720)));
+        }
+
+        [Fact]
+        public void AClonedSceneKeepsItsNamedFramesAndItsButtonsAndCountersTheirSkin()
+        {
+            UIData uidata = LibraryTest.Content().Load<UIData>("UI/Menu");
+            SceneData scene = uidata.Scenes["Menu"];
+            var frame = new NamedFrameData();
+            frame.Name = "TransTo";
+            scene.NamedFrame.Add(frame);
+
+            var clone = (SceneData)scene.Clone();
+            Assert.Same(frame, clone.NamedFrame[0]);
+            Assert.Same(uidata.Skins["ButtonSkin"], ((ButtonNode)clone.Nodes[0]).SkinsData);
+            var counter = new CounterNode(uidata);
+            counter.Skins = "ButtonSkin";
+            Assert.Same(uidata.Skins["ButtonSkin"], ((CounterNode)counter.Clone()).SkinsData);
+        }
+
+        [Fact]
+        public void ListsScrollsAndPicturesWithoutPartsAreBuiltUpdatedAndDrawnAndKeepTheirValues()
+        {
+            var next = new UISceneAdapter(menu.NodeData.UIData.Scenes["Next"]);
+            manager.AddTask(next);
+            manager.Update(LibraryTest.Frame());
+            manager.Update(LibraryTest.Frame());
+            manager.Draw(LibraryTest.Frame());
+
+            Assert.Equal(new[] { "List", "SelectBox", "ScrollBar", "ScrollEnd", "Picture", "Frame" }, next.Adapters.Keys);
+            Assert.Null(((UIImageNodeAdapter)next.Adapters["Picture"]).PartsData);
+            Assert.Equal(5, next.Adapters["List"].Value);
+            next.Adapters["List"].Value = 7;
+            manager.Update(LibraryTest.Frame());
+            Assert.Equal(7, next.Adapters["List"].Value);
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace OctagonLibrary.SpriteAnimation
                     return null;
                 }
                 float MaxTime = sequence.Items[sequence.Items.Length - 1].Time;
-                float time = timer % MaxTime;
+                float time = sequence.Loop ? timer % MaxTime : timer;
                 if(timer > MaxTime && !sequence.Loop)
                 {
                     return null;
@@ -84,7 +84,7 @@ namespace OctagonLibrary.SpriteAnimation
 
         public void Update(GameTime gametime)
         {
-            this.timer += gametime.ElapsedGameTime.Milliseconds;
+            this.timer += (int)gametime.ElapsedGameTime.TotalMilliseconds;
         }
     }
 }

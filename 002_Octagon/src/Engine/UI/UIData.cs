@@ -801,6 +801,7 @@ namespace OctagonLibrary.UI
             newdata.IgnorePresses = this.IgnorePresses;
             newdata.InterruptTransitions = this.InterruptTransitions;
             newdata.DefaultFocus = this.DefaultFocus;
+            newdata.NamedFrame.AddRange(this.NamedFrame);
             return newdata;
         }
     }
@@ -895,6 +896,7 @@ namespace OctagonLibrary.UI
         {
             SkinNode newnode = new SkinNode(this.UIData);
             newnode.Skins = this.Skins;
+            newnode.Parts = this.Parts;
             return newnode;
         }
     }
@@ -932,6 +934,7 @@ namespace OctagonLibrary.UI
             CounterNode newnode = new CounterNode(this.UIData);
             newnode.Digit = this.Digit;
             newnode.ZeroSet = this.ZeroSet;
+            newnode.Skins = this.Skins;
             return newnode;
         }
     }
@@ -1070,6 +1073,7 @@ namespace OctagonLibrary.UI
             newnode.PressType = this.PressType;
             newnode.NextScene = this.NextScene;
             newnode.StayVisible = this.StayVisible;
+            newnode.Skins = this.Skins;
             return newnode;
         }
     }

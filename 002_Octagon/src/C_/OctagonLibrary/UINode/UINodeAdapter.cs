@@ -204,6 +204,7 @@ namespace OctagonLibrary.UI
             
             // シリアライズ用参照を取得
             this.nodedata = node;
+            this.Value += this.nodedata.Value;
 
             //====================================================
             // UINodeの登録
@@ -342,7 +343,6 @@ namespace OctagonLibrary.UI
             this.visible = this.nodedata.Visible;
             this.DrawColor = new Color(this.color.R, this.color.G, this.color.B, (byte)(255f * this.nodedata.Alpha));
             this.Text = this.nodedata.Text;
-            this.Value += this.nodedata.Value;
 
             if (TimeLine != null)
             {
@@ -358,10 +358,10 @@ namespace OctagonLibrary.UI
                     this.Text += parent.text;
                 }
                 this.origin += this.Parent.Origin;
-                byte r = (byte)(this.DrawColor.R * (this.Parent.Color.R / 255f));
-                byte g = (byte)(this.DrawColor.G * (this.Parent.Color.G / 255f));
-                byte b = (byte)(this.DrawColor.B * (this.Parent.Color.B / 255f));
-                byte a = (byte)(this.DrawColor.A * (this.Parent.Color.A / 255f));
+                byte r = (byte)(this.DrawColor.R * (this.Parent.DrawColor.R / 255f));
+                byte g = (byte)(this.DrawColor.G * (this.Parent.DrawColor.G / 255f));
+                byte b = (byte)(this.DrawColor.B * (this.Parent.DrawColor.B / 255f));
+                byte a = (byte)(this.DrawColor.A * (this.Parent.DrawColor.A / 255f));
                 this.DrawColor = new Color(r, g, b, a);
             }
 
@@ -445,7 +445,7 @@ namespace OctagonLibrary.UI
             if (key.UsePosition == true) this.Position = key.Position;
             if (key.UseAngle == true) this.Angle = MathHelper.ToRadians(key.Angle);
             if (key.UseScale == true) this.Scale = key.Scale;
-            if (key.UseAlpha == true) this.DrawColor = new Color(255, 255, 255, (byte)(255f * key.Alpha));
+            if (key.UseAlpha == true) this.DrawColor = new Color(this.Color.R, this.Color.G, this.Color.B, (byte)(255f * key.Alpha));
             if (key.UseColor == true) this.DrawColor = key.Color;
         }
 
@@ -466,7 +466,7 @@ namespace OctagonLibrary.UI
 				}	
 			}
 					
-			if(key1.UseEnable == true && this.Root.GetType() == typeof(UISceneAdapter))
+			if(key1.UseEnable == true && param <= 0.9f && this.Root.GetType() == typeof(UISceneAdapter))
 			{
 				UISceneAdapter scene = (UISceneAdapter)this.Root;
 				scene.IsEnable = key1.Enable;

@@ -223,12 +223,16 @@ namespace OctagonLibrary.UI
                         NodeAdapters[n.Index] = new UICursorNodeAdapter(n);
                         break;
                     case NodeType.List:
+                        NodeAdapters[n.Index] = new UINodeAdapter(n);
                         break;
                     case NodeType.SelectBox:
+                        NodeAdapters[n.Index] = new UINodeAdapter(n);
                         break;
                     case NodeType.ScrollBar:
+                        NodeAdapters[n.Index] = new UINodeAdapter(n);
                         break;
                     case NodeType.ScrollEnd:
+                        NodeAdapters[n.Index] = new UINodeAdapter(n);
                         break;
                     default:
                         NodeAdapters[n.Index] = new UINodeAdapter(n);
@@ -394,7 +398,7 @@ namespace OctagonLibrary.UI
                                 break;
                         }
                         
-                        if (tempname == null)
+                        if (tempname == null || tempname == name)
                         {
                             break;
                         }
@@ -404,7 +408,8 @@ namespace OctagonLibrary.UI
                 UIEventArg naviinevent = new UIEventArg();
                 naviinevent.Type = UIEventType.OnInFocus;
 
-                SendMessage(this, focus, ref naviinevent);
+                if (this.Focus != null)
+                    SendMessage(this, focus, ref naviinevent);
             }
         }
 

@@ -11,7 +11,7 @@ namespace OctagonLibrary.Text
         public string this[string key]
         {
             get { return internalDictionary[key]; }
-            set { internalDictionary.Add(key, value); }
+            set { internalDictionary[key] = value; }
         }
 
         public ICollection<string> Keys

@@ -107,7 +107,7 @@ public class UICounterNodeAdapter : UINodeAdapter{
 
 			// true_valueで除算しているのは配列のインデックス番号にするためです
 			// NumberParts配列の中身は0～9の数字
-			int index  = value / true_value;
+			int index  = Math.Min( value / true_value, 9 );
 
 			PartsData parts = NumberParts[index];
 

@@ -77,6 +77,9 @@ public class UIImageNodeAdapter : UINodeAdapter{
 			flip = SpriteEffects.None;
 		}
 
+		if( partsdata == null ){
+			return;
+		}
 		// クリッピングの設定をするフェイズ
 		if( this_node.Fill == ImgeFillType.Fit ){
 			// パーツ全体を使う

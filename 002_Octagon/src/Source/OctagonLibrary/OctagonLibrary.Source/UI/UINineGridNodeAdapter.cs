@@ -53,6 +53,9 @@ public class UINineGridNodeAdapter : UINodeAdapter{
 
 	public override void Update( GameTime gametime ){
 		base.Update(gametime);
+		if( partsdata == null ){
+			return;
+		}
 		NineGridNode this_node = (NineGridNode)NodeData;
 
 		// デフォルトで入るところ

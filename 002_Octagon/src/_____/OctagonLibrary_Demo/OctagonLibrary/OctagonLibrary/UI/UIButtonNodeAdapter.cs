@@ -86,7 +86,7 @@ namespace OctagonLibrary.UI
                     if (Root.Focus == this || NodeData.UnfocusedInput)
                     {
                         //無効状態ならばフォーカスを移す
-                        if (!Enable) { Root.ChangeFocus(NodeData.NaviDown, UINaviType.Down); SetNamedFrame("Disable"); }
+                        if (!Enable) { Root.ChangeFocus(NodeData.NaviDown, UINaviType.Down); SetNamedFrame("Disable"); IsPush = false; break; }
 
 
                         IsPush = false;
