@@ -25,18 +25,22 @@ namespace Microsoft.Xna.Framework.Content
 
         public virtual T Load<T>(string assetName)
         {
-            object asset;
-            if (!loadedAssets.TryGetValue(assetName, out asset))
+            // the game loads from several threads at once (the scene's loader, its UI and stage threads, AI data)
+            lock (loadedAssets)
             {
-                string path = Path.Combine(AppContext.BaseDirectory, RootDirectory, assetName.Replace('\\', '/') + ".txt");
-                if (!File.Exists(path))
+                object asset;
+                if (!loadedAssets.TryGetValue(assetName, out asset))
                 {
-                    throw new ContentLoadException("Asset " + assetName + " not found: " + path);
+                    string path = Path.Combine(AppContext.BaseDirectory, RootDirectory, assetName.Replace('\\', '/') + ".txt");
+                    if (!File.Exists(path))
+                    {
+                        throw new ContentLoadException("Asset " + assetName + " not found: " + path);
+                    }
+                    asset = new ContentReader(this, assetName, File.ReadAllText(path)).ReadObject<T>();
+                    loadedAssets.Add(assetName, asset);
                 }
-                asset = new ContentReader(this, assetName, File.ReadAllText(path)).ReadObject<T>();
-                loadedAssets.Add(assetName, asset);
+                return (T)asset;
             }
-            return (T)asset;
         }
 
         public virtual void Unload()

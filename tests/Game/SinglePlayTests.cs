@@ -1,8 +1,11 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using OctagonLibrary.Character;
+using Octagon.PlayGame;
 using Xunit;
 
 namespace Octagon.Tests.Game
@@ -102,8 +105,25 @@ namespace Octagon.Tests.Game
             Assert.True(Task.BossTimer.IsActive);
 
             Assert.True(Until(() => Task.StageManager.IsStageClear, 4000));
+            Assert.True(Task.BossTimer.timespan <= TimeSpan.Zero);
             Assert.False(Task.StageManager.IsSuccess);
             Assert.All(Objects(CharacterType.Enemy), boss => Assert.Equal(CharacterStateType.Leave, boss.State.State));
+        }
+
+        [Fact]
+        public void AColourChangeMovesTheFieldToItsColourInItsTime()
+        {
+            StartSinglePlay(true);
+            HoldScript();
+            FieldInfo now = typeof(Field).GetField("NowColor", BindingFlags.NonPublic | BindingFlags.Instance);
+            Vector3 start = (Vector3)now.GetValue(Task.Field);
+            var red = new Vector3(1, 0, 0);
+
+            Task.Field.SetChangeColor(red, 500);
+            Frames(15);
+            Assert.InRange(((Vector3)now.GetValue(Task.Field)).Y, start.Y * 0.3f, start.Y * 0.7f);
+            Frames(30);
+            Assert.Equal(red, (Vector3)now.GetValue(Task.Field));
         }
     }
 }

@@ -111,6 +111,10 @@ namespace Octagon.PlayGame
             {
                 StackTop = add.Next;
             }
+            else
+            {
+                return null;
+            }
 
             add.Next = ActiveCharaTop;
             add.Prev = null;

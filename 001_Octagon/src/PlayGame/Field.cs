@@ -427,34 +427,35 @@ namespace Octagon.PlayGame
 			{
 				if (fieldColor.X < TargetColor.X)
 				{
-					NowColor.X += (TargetColor.X - fieldColor.X) / ((float)ColorTimer / 60);
+					NowColor.X += (TargetColor.X - fieldColor.X) / ((float)ColorTimer * 60 / 1000);
 				}
 				else
 				{
-					NowColor.X -= (fieldColor.X - TargetColor.X) / ((float)ColorTimer / 60);
+					NowColor.X -= (fieldColor.X - TargetColor.X) / ((float)ColorTimer * 60 / 1000);
 				}
 				
 				if (fieldColor.Y < TargetColor.Y)
 				{
-					NowColor.Y += (TargetColor.Y - fieldColor.Y) / ((float)ColorTimer / 60);
+					NowColor.Y += (TargetColor.Y - fieldColor.Y) / ((float)ColorTimer * 60 / 1000);
 				}
 				else
 				{
-					NowColor.Y -= (fieldColor.Y - TargetColor.Y) / ((float)ColorTimer / 60);
+					NowColor.Y -= (fieldColor.Y - TargetColor.Y) / ((float)ColorTimer * 60 / 1000);
 				}
 
 				if (fieldColor.Z < TargetColor.Z)
 				{
-					NowColor.Z += (TargetColor.Z - fieldColor.Z) / ((float)ColorTimer / 60);
+					NowColor.Z += (TargetColor.Z - fieldColor.Z) / ((float)ColorTimer * 60 / 1000);
 				}
 				else
 				{
-					NowColor.Z -= (fieldColor.Z - TargetColor.Z) / ((float)ColorTimer / 60);
+					NowColor.Z -= (fieldColor.Z - TargetColor.Z) / ((float)ColorTimer * 60 / 1000);
 				}
 				ColorTimerTotal-=gameTime.ElapsedGameTime.Milliseconds;
 				if (ColorTimerTotal <= 0)
 				{
 					fieldColor = TargetColor;
+					NowColor = TargetColor;
 					ChangeColor = false;
 				}
 			}
@@ -636,7 +637,7 @@ namespace Octagon.PlayGame
 				}
 				else
 				{
-					worldmat[0] = transforms3[mesh.ParentBone.Index] * WorldTransform;
+					worldmat[0] = transforms3[mesh.ParentBone.Index] * WorldTransform * upmat;
 					effect.CommonParam.NumBlend.SetValue(0);
 				}
 				effect.CommonParam.World.SetValue(worldmat);

@@ -570,6 +570,11 @@ namespace Octagon.PlayGame
 
 					CharacterObject preShot = null;
 					preShot = CharacterManager.Generate(ref ShotState);
+					if (preShot == null)
+					{
+						controler.Reset();
+						return;
+					}
 
 					preShot.Controler = controler;
 					this.preShot = preShot;
@@ -590,6 +595,11 @@ namespace Octagon.PlayGame
 
 					CharacterObject preShot = null;
 					preShot = CharacterManager.Generate(ref ShotState);
+					if (preShot == null)
+					{
+						controler.Reset();
+						return;
+					}
 
 					preShot.Controler = controler;
 					controler.Launch();
@@ -636,6 +646,11 @@ namespace Octagon.PlayGame
 
 					CharacterObject preShot = null;
 					preShot = CharacterManager.Generate(ref ShotState);
+					if (preShot == null)
+					{
+						controler.Reset();
+						return;
+					}
 
 					preShot.Controler = controler;
 
@@ -771,6 +786,10 @@ namespace Octagon.PlayGame
 
 				CharacterObject preShot = null;
 				preShot = this.CharacterManager.Generate(ref ShotState);
+				if (preShot == null)
+				{
+					break;
+				}
 				this.bomcontroler[i].Reset();
 				this.bomcontroler[i].PlayerInfo = this.PlayerInfo;
 				preShot.Controler = this.bomcontroler[i];

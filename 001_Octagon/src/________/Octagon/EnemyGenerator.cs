@@ -203,7 +203,7 @@ namespace Octagon.PlayGame
                     }
                 }
 
-                tempState.Velocity.Z = 1.0f;
+                tempState.Velocity = new Vector3(0.0f, 0.0f, 1.0f);
 
                 Matrix mat2 = Matrix.CreateRotationY(tempState.Angle);
                 Vector3 vec = Vector3.TransformNormal(tempState.Velocity, mat2);
@@ -239,6 +239,10 @@ namespace Octagon.PlayGame
 
                 //生成
                 CharacterObject obj = GameTask.Instance.CharaManager.Generate(ref tempState);
+                if (obj == null)
+                {
+                    break;
+                }
 
                 if (tempState.type == CharacterType.Enemy)
                 {
@@ -285,7 +289,7 @@ namespace Octagon.PlayGame
                     tempState.detailes = info.Behavior.Segment.Type;
                     tempState.Position = new Vector3(pos.X + rand1, pos.Y, pos.Z + rand2);
                     tempState.Scale = 1.0f;
-                    tempState.Angle = MathHelper.ToRadians(360) * (rand.Next() / 32767.0f);
+                    tempState.Angle = MathHelper.ToRadians(360) * (rand.Next(32767) / 32767.0f);
                     tempState.color = color;
                     tempState.Time = new System.TimeSpan(0);
                     tempState.Parent = null;
@@ -295,7 +299,7 @@ namespace Octagon.PlayGame
                         tempState.Parent = previous;
                     }
 
-                    tempState.Velocity.Z = 1.0f;
+                    tempState.Velocity = new Vector3(0.0f, 0.0f, 1.0f);
 
                     Matrix mat2 = Matrix.CreateRotationY(tempState.Angle);
                     Vector3 vec = Vector3.TransformNormal(tempState.Velocity, mat2);
@@ -305,6 +309,10 @@ namespace Octagon.PlayGame
 
                     //生成
                     CharacterObject obj = GameTask.Instance.CharaManager.Generate(ref tempState);
+                    if (obj == null)
+                    {
+                        break;
+                    }
                     previous = obj;
 
                     obj.Controler = GetControler();
@@ -342,7 +350,7 @@ namespace Octagon.PlayGame
 
                 if (ActiveGroup.Fail.Type == StageTriggerType.TimeOver)
                 {
-                    if (GameTask.Instance.BossTimer.timespan.Milliseconds <= 0)
+                    if (GameTask.Instance.BossTimer.timespan.TotalMilliseconds <= 0)
                     {
                         isActive = false;
                         manager.IsLock = false;
@@ -573,7 +581,7 @@ namespace Octagon.PlayGame
 
                         if(ActiveObj[i].State.Velocity == Vector3.Zero)
                         {
-                            ActiveObj[i].State.Angle = MathHelper.ToRadians(360) * (rand.Next() / 32767.0f);
+                            ActiveObj[i].State.Angle = MathHelper.ToRadians(360) * (rand.Next(32767) / 32767.0f);
                             ActiveObj[i].State.Velocity.Z = 1.0f;
 
                             Matrix mat2 = Matrix.CreateRotationY(ActiveObj[i].State.Angle);

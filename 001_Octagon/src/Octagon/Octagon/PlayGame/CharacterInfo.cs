@@ -23,7 +23,7 @@ namespace Octagon.PlayGame
         CharacterData Cdata;
         System.Threading.Thread LoadThread;
         CharacterBehavior behavior;
-        public CharacterBehavior Behavior { get { return behavior; } }
+        public CharacterBehavior Behavior { get { if (LoadThread != null) { LoadThread.Join(); } return behavior; } }
 
         byte power;
         public byte Power { get { return power; } }

@@ -259,7 +259,7 @@ namespace Octagon.PlayGame
                     }
 
                     //プレイヤーが探知範囲にいるか
-                    if (targetVel.Length() < info.Behavior.Serch.Radius)
+                    if (targetVel != Vector3.Zero && targetVel.Length() < info.Behavior.Serch.Radius)
                     {
                         //正規化
                         targetVel.Normalize();
@@ -479,8 +479,8 @@ namespace Octagon.PlayGame
                         || float.IsNaN(state.Velocity.Z)))
                     {
                         // ZがForward
-                        state.Angle = MathHelper.ToRadians(360) * (rand.Next() / (float)0x00007FFF);
-                        state.Velocity.Z = 1;
+                        state.Angle = MathHelper.ToRadians(360) * (rand.Next(0x00007FFF) / (float)0x00007FFF);
+                        state.Velocity = new Vector3(0.0f, 0.0f, 1.0f);
                         Matrix mat = Matrix.CreateRotationY(state.Angle);
                         Vector3 vec = Vector3.Transform(state.Velocity, mat);
                         vec.Normalize();
@@ -497,8 +497,8 @@ namespace Octagon.PlayGame
                     state.Linkbreak = true;
 
                     //リンク解除
-                    state.Angle = MathHelper.ToRadians(360) * (rand.Next() / (float)0x00007FFF);
-                    state.Velocity.Z = 1;
+                    state.Angle = MathHelper.ToRadians(360) * (rand.Next(0x00007FFF) / (float)0x00007FFF);
+                    state.Velocity = new Vector3(0.0f, 0.0f, 1.0f);
                     Matrix mat = Matrix.CreateRotationY(state.Angle);
                     Vector3 vec = Vector3.Transform(state.Velocity, mat);
                     vec.Normalize();
