@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -42,6 +43,19 @@ namespace Octagon.Tests.Game
             Assert.Contains("Player1  Ready", Screen);
             Assert.Contains("Player2  Ready", Screen);
             Assert.Equal(PlayerIndex.Two, Game.GameOption.Player[1].Index);
+
+            // 2P のパッドが抜けたら 2P の準備が消え、Redy では始まらない
+            GamePad.SetState(PlayerIndex.Two, new GamePadState());
+            Frames(2);
+            Assert.Null(Game.GameOption.Player[1]);
+            Assert.Contains("Player1  Ready" + Environment.NewLine + "Player 2: press Start to join.", Screen);
+            Press(Buttons.DPadUp);
+            Press(Buttons.A);
+            Frames(60);
+            Assert.Contains("Local Lobby", Screen);
+            Release(PlayerIndex.Two);
+            Press(Buttons.Start, PlayerIndex.Two);
+            Assert.True(UntilShown("Player2"));
 
             Press(Buttons.B);
             Assert.True(UntilShown("Local Game"));

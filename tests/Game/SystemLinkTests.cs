@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using OctagonLibrary.Character;
@@ -176,6 +177,40 @@ namespace Octagon.Tests.Game
             peer.Kill();
             Assert.True(Until(() => Output.Contains("The connection to the other player was lost."), 3000));
             Assert.True(UntilShown("Press Start", 3000));
+        }
+
+        [Fact]
+        public void BackWhileTheLobbyIsBeingCreatedLeavesNoSessionAndTheLobbyOpensAgain()
+        {
+            ToMainMenu(true);
+            Choose("Multi Player");
+            Choose("System Link Game");
+            Choose("Create Lobby");
+            Press(Buttons.B);
+            Assert.True(UntilShown("Quick Match"));
+            Thread.Sleep(2500);
+            Frames(30);
+            Assert.Null(Game.NetworkManager.NetworkSession);
+
+            Choose("Create Lobby");
+            Assert.True(Until(() => Game.NetworkManager.NetworkSession != null, 3000));
+            Frames(60);
+            Assert.True(UntilShown("Player1"));
+            Assert.DoesNotContain("This profile can't use this feature.", Output);
+        }
+
+        [Fact]
+        public void RedyPushedWhenTheHostEndsTheLobbyShowsTheErrorBox()
+        {
+            ToLobbies();
+            Press(Buttons.DPadUp);
+            peer.StandardInput.WriteLine("press B");
+            Assert.True(Until(() => Game.NetworkManager.NetworkSession == null, 3000));
+            GamePad.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.A));
+            Frames(2);
+            Release(PlayerIndex.One);
+            Assert.True(Until(() => Output.Contains("The connection to the other player was lost."), 3000));
+            Assert.True(UntilShown("Quick Match", 3000));
         }
 
         [Fact]

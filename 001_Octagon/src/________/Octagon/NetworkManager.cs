@@ -110,6 +110,10 @@ namespace Octagon
             }
 
             networkSession = NetworkSession.JoinInvited(maxLocalGamers);
+
+            networkSession.GamerJoined += GamerJoinedEventHandler;
+
+            networkSession.SessionEnded += SessionEndedEventHandler;
         }
 
         public void FindSystemLink(SessionOption option, SignedInGamer gamer)

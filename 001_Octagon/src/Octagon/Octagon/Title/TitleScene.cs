@@ -450,6 +450,8 @@ namespace Octagon.Title
                 else
                 {
                     GameMain.Instance.GameOption.Player[1] = null;
+                    LLobbyP2Check.NodeData.Visible = false;
+                    LLobbyRedy.Enable = false;
                 }
 
                 if (LLobbyP1Check.NodeData.Visible && LLobbyP2Check.NodeData.Visible)
@@ -494,11 +496,12 @@ namespace Octagon.Title
             else if (LobbyScene.Enable && LobbyCancel.IsPush || (SerchScene.Enable && SerchCancel.IsPush) || (InviteLobbyScene.Enable && ILobbyCancel.IsPush))
             {
                 isChancel = true;
-                GameMain.Instance.NetworkManager.Disconnect();
-                if (NetworkThread != null)
+                Thread thread = NetworkThread;
+                if (thread != null)
                 {
-                    NetworkThread = null;
+                    thread.Join();
                 }
+                GameMain.Instance.NetworkManager.Disconnect();
             }
             else if (UnlockFullGame.IsPush)
             {
@@ -555,7 +558,7 @@ namespace Octagon.Title
                     isInvite = true;
                 }
             }
-            else if (LobbyRedy.IsPush || ILobbyRedy.IsPush)
+            else if ((LobbyRedy.IsPush || ILobbyRedy.IsPush) && GameMain.Instance.NetworkManager.NetworkSession != null)
             {
                 if (GameMain.Instance.NetworkManager.NetworkSession.SessionState == NetworkSessionState.Lobby)
                 {
