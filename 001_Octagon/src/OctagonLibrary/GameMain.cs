@@ -478,10 +478,10 @@ namespace Octagon
 					{
 						try
 						{
-							FileStream stream = File.Open(filename, FileMode.Open, FileAccess.Read);
+							using FileStream stream = File.Open(filename, FileMode.Open, FileAccess.Read);
 
 							XmlSerializer ser = new XmlSerializer(typeof(OctagonSaveData));
-							XmlReader reader = XmlReader.Create(stream);
+							using XmlReader reader = XmlReader.Create(stream);
 							if(ser.CanDeserialize(reader))
 							{
 								Savedata = (OctagonSaveData)ser.Deserialize(reader);
@@ -518,8 +518,8 @@ namespace Octagon
 						{
 							XmlSerializer ser = new XmlSerializer(typeof(OctagonSaveData));
 
-							FileStream stream1 = File.Open(filename, FileMode.Open, FileAccess.Read);
-							XmlReader reader = XmlReader.Create(stream1);
+							using FileStream stream1 = File.Open(filename, FileMode.Open, FileAccess.Read);
+							using XmlReader reader = XmlReader.Create(stream1);
 							if(ser.CanDeserialize(reader))
 							{
 								Savedata = (OctagonSaveData)ser.Deserialize(reader);
@@ -535,7 +535,7 @@ namespace Octagon
 						File.Delete(filename);
 					}
 
-					FileStream stream2 = File.Open(filename, FileMode.Create, FileAccess.Write);
+					using FileStream stream2 = File.Open(filename, FileMode.Create, FileAccess.Write);
 
                     XmlSerializer ser2 = new XmlSerializer(typeof(OctagonSaveData));
 

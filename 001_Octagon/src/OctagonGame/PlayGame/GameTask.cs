@@ -1052,6 +1052,7 @@ namespace Octagon.PlayGame
         public void SetFade(int start, int end, int time)
         {
             isfade = true;
+            fadelevel = start;
             fadeend = end;
             fadetime = time;
             fadeendtime = time;

@@ -79,7 +79,7 @@ namespace Octagon.PlayGame
 			if(baseheight > defaultheight)
 			{
 				baseheight -= 1.5f;
-				if(baseheight < 0){ baseheight = 0; }
+				if(baseheight < defaultheight){ baseheight = defaultheight; }
 			}
 
 

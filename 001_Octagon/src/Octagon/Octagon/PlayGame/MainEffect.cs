@@ -167,6 +167,7 @@ namespace Octagon.PlayGame
                 device.SetRenderTarget(0, RefractRT);
                 device.SetRenderTarget(0, ReflectRT);
                 device.SetRenderTarget(0, null);
+                refractFieldCnt++;
 
 
             }

@@ -140,6 +140,8 @@ namespace Octagon.Cledit
                 waveEffect = null;
             }
             Field.Dispose();
+            ContentManager.Unload();
+            ContentManager.Dispose();
         }
 
         public override void Update(GameTime gameTime)
@@ -249,6 +251,7 @@ namespace Octagon.Cledit
         public void SetFade(int start, int end, int time)
         {
             isfade = true;
+            fadelevel = start;
             fadeend = end;
             fadetime = time;
             fadeendtime = time;

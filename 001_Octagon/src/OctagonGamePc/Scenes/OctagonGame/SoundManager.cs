@@ -42,6 +42,7 @@ namespace Octagon
             {
                 if (cue[soudtable[(int)id]] != null)
                 {
+                    ((Cue)cue[soudtable[(int)id]]).Stop(AudioStopOptions.Immediate);
                     cue.Remove(soudtable[(int)id]);
                 }
             }

@@ -93,6 +93,7 @@ namespace Octagon.GameOver {
 			if (ContinueScene != null) {
 				ContinueScene.Dispose();
 			}
+			spriteBatch.Dispose();
 			content.Unload();
 			content.Dispose();
 			base.Destroy();
