@@ -90,22 +90,29 @@ namespace Octagon.Tests.Library
             Assert.False(start.IsPush);
         }
 
+        /// <summary>キーフレームのタイムラインで動くノードを menu に置く</summary>
+        Probe Animated(params KeyFrameData[] keys)
+        {
+            UIData uidata = menu.NodeData.UIData;
+            var timeline = new TimeLineData();
+            timeline.Name = "Test";
+            timeline.KeyFrames.AddRange(keys);
+            uidata.AddTimeLineData(timeline);
+            var data = new NodeData(uidata);
+            data.TimeLine = "Test";
+            var node = new Probe(data);
+            node.Root = menu;
+            return node;
+        }
+
         [Fact]
         public void AnAlphaKeyKeepsTheTintAndTheFadeReachesTheChildren()
         {
-            UIData uidata = menu.NodeData.UIData;
-            var fade = new TimeLineData();
-            fade.Name = "Fade";
             var key = new KeyFrameData();
             key.Alpha = 0.5f;
-            fade.KeyFrames.Add(key);
-            uidata.AddTimeLineData(fade);
-            var data = new NodeData(uidata);
-            data.TimeLine = "Fade";
-            var parent = new Probe(data);
-            parent.Root = menu;
+            Probe parent = Animated(key);
             parent.Color = new Color(255, 0, 0);
-            var child = new Probe(new NodeData(uidata));
+            var child = new Probe(new NodeData(menu.NodeData.UIData));
             child.Parent = parent;
             parent.Update(LibraryTest.Frame());
             child.Update(LibraryTest.Frame());
@@ -117,22 +124,13 @@ namespace Octagon.Tests.Library
         [Fact]
         public void ALinearKeyHandsTheSceneToTheNextKeysEnableNearItsEnd()
         {
-            UIData uidata = menu.NodeData.UIData;
-            var open = new TimeLineData();
-            open.Name = "Open";
             var closed = new KeyFrameData();
             closed.InterpolationType = InterpolationType.Liner;
             closed.Enable = false;
             var opened = new KeyFrameData();
             opened.InterpolationType = InterpolationType.Liner;
             opened.Time = 100;
-            open.KeyFrames.Add(closed);
-            open.KeyFrames.Add(opened);
-            uidata.AddTimeLineData(open);
-            var data = new NodeData(uidata);
-            data.TimeLine = "Open";
-            var node = new Probe(data);
-            node.Root = menu;
+            Probe node = Animated(closed, opened);
             menu.Timer = 95;
             node.Update(LibraryTest.Frame());
 
