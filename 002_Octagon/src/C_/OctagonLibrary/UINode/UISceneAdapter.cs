@@ -409,7 +409,9 @@ namespace OctagonLibrary.UI
                 naviinevent.Type = UIEventType.OnInFocus;
 
                 if (this.Focus != null)
+                {
                     SendMessage(this, focus, ref naviinevent);
+                }
             }
         }
 
