@@ -75,8 +75,10 @@ namespace Octagon.Tests.Library
 
             menu.Adapters["Options"].NodeData.NaviLeft = "Start";
             menu.Adapters["Start"].Enable = false;
-            var change = System.Threading.Tasks.Task.Run(() => menu.ChangeFocus("Start", UINaviType.Left));
-            Assert.True(change.Wait(1000));
+            var change = new System.Threading.Thread(() => menu.ChangeFocus("Start", UINaviType.Left));
+            change.IsBackground = true;
+            change.Start();
+            Assert.True(change.Join(1000));
         }
 
         [Fact]
