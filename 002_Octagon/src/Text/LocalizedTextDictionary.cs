@@ -1,37 +1,118 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using System.Xml.Serialization;
-
 namespace OctagonLibrary.Text
 {
-    public class LocalizedTextDictionaryTypeReader : ContentTypeReader<LocalizedTextDictionary>
+    public class LocalizedTextDictionary : IDictionary<string, string>
     {
-    	protected override LocalizedTextDictionary Read(ContentReader input, LocalizedTextDictionary existingInstance)
-    	{
-    		System.Globalization.CultureInfo info = System.Globalization.CultureInfo.CurrentCulture;
-    		string cultureString = info.TwoLetterISOLanguageName;
-    		string defaultLang = input.ReadString();
-    		Dictionary<string, string> dic = input.ReadObject<Dictionary<string, string>>();
+        public SpriteFont Font { get; internal set; }
 
-    		string file = "";
-    		if(dic.ContainsKey(cultureString) == true)
-    		{
-    			file = dic[cultureString];
-    		}
-    		else
-    		{
-    			file = dic[defaultLang];
-    		}
-    		
-    		LocalizedText text = input.ContentManager.Load<LocalizedText>(file);
-			SpriteFont font = input.ContentManager.Load<SpriteFont>(text.FontAsset);
-			LocalizedTextDictionary lcd = new LocalizedTextDictionary(text.TextList);
-			lcd.Font = font;
+        public string this[string key]
+        {
+            get { return internalDictionary[key]; }
+            set { internalDictionary[key] = value; }
+        }
 
-			return lcd;
+        public ICollection<string> Keys
+        {
+            get { return internalDictionary.Keys; }
+        }
 
-    	}
+        public ICollection<string> Values
+        {
+            get { return internalDictionary.Values; }
+        }
 
+        private Dictionary<string, string> internalDictionary;
+
+        public int Count
+        {
+            get { return internalDictionary.Count; }
+        }
+
+        public bool IsReadOnly
+        {
+            get { return false; }
+        }
+
+        public LocalizedTextDictionary()
+        {
+            internalDictionary = new Dictionary<string, string>();
+        }
+
+        internal LocalizedTextDictionary(Dictionary<string, string> basedic)
+        {
+            if (basedic == null)
+            {
+                throw new ArgumentNullException("basedic");
+            }
+            internalDictionary = basedic;
+        }
+
+        public void Add(string key, string value)
+        {
+            internalDictionary.Add(key, value);
+        }
+
+        public bool ContainsKey(string key)
+        {
+            return internalDictionary.ContainsKey(key);
+        }
+
+        public bool Remove(string key)
+        {
+            return internalDictionary.Remove(key);
+        }
+
+        public bool TryGetValue(string key, out string value)
+        {
+            return internalDictionary.TryGetValue(key, out value);
+        }
+
+        public void Add(KeyValuePair<string, string> keyValuePair)
+        {
+            Add(keyValuePair.Key, keyValuePair.Value);
+        }
+
+        public void Clear()
+        {
+            internalDictionary.Clear();
+        }
+
+        public bool Contains(KeyValuePair<string, string> item)
+        {
+            return internalDictionary.ContainsKey(item.Key) && internalDictionary[item.Key] == item.Value;
+        }
+
+        public void CopyTo(KeyValuePair<string, string>[] array, int arrayIndex)
+        {
+            if (array == null)
+                throw new ArgumentNullException("array");
+            if (arrayIndex < 0 || arrayIndex > array.Length)
+                throw new ArgumentOutOfRangeException("arrayIndex");
+            if (array.Length - arrayIndex < Count)
+                throw new ArithmeticException();
+
+            foreach (KeyValuePair<string, string> item in internalDictionary)
+            {
+                array[arrayIndex++] = item;
+            }
+        }
+
+        public bool Remove(KeyValuePair<string, string> item)
+        {
+            return internalDictionary.ContainsKey(item.Key) && internalDictionary[item.Key] == item.Value && internalDictionary.Remove(item.Key);
+        }
+
+        public IEnumerator<KeyValuePair<string, string>> GetEnumerator()
+        {
+            return (IEnumerator<KeyValuePair<string, string>>)internalDictionary.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
     }
 }
