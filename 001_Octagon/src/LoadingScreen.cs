@@ -28,8 +28,8 @@ namespace Octagon
 
             uimanager = new UIManager(GameMain.Instance.GraphicsDevice);
 
-            LoadScene = new UISceneAdapter((NodeData)uidata.Scenes["Loading"]);
-            LoadSceneMulti = new UISceneAdapter((NodeData)uidata.Scenes["LoadingMulti"]);
+            LoadScene = new UISceneAdapter(uidata.Scenes["Loading"]);
+            LoadSceneMulti = new UISceneAdapter(uidata.Scenes["LoadingMulti"]);
 
             uimanager.AddTask(LoadScene);
 

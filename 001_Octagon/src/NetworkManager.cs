@@ -58,13 +58,11 @@ namespace Octagon
 
         public void CreateSystemLink(SessionOption option,SignedInGamer gamer)
         {
-            int pri = 0;
+            int privateGamerSlots = 0;
             if (option.isInvite)
             {
-                pri = maxLocalGamers;
+                privateGamerSlots = maxLocalGamers;
             }
-
-            NetworkSessionProperties prop = new NetworkSessionProperties();
 
             try
             {
@@ -74,7 +72,7 @@ namespace Octagon
                 IsTagError = false;
                 isError = false;
 
-                networkSession = NetworkSession.Create(NetworkSessionType.SystemLink, list, maxGamers, pri, null);
+                networkSession = NetworkSession.Create(NetworkSessionType.SystemLink, list, maxGamers, privateGamerSlots, null);
 
                 networkSession.GamerJoined += GamerJoinedEventHandler;
 

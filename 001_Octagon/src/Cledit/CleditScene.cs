@@ -112,8 +112,8 @@ namespace Octagon.Cledit
             uidata.TextList = GameMain.Instance.LocalizedText;
 
             uimanager = new UIManager(GameMain.Instance.GraphicsDevice);
-            ClediteffectScene = new UISceneAdapter((NodeData)uidata.Scenes["Credit"]);
-            GameOverScene = new UISceneAdapter((NodeData)uidata.Scenes["GameOver"]);
+            ClediteffectScene = new UISceneAdapter(uidata.Scenes["Credit"]);
+            GameOverScene = new UISceneAdapter(uidata.Scenes["GameOver"]);
         }
 
         public override void Destroy()
@@ -193,8 +193,8 @@ namespace Octagon.Cledit
                     if (GameMain.Instance.GameOption.playMode == GamePlayMode.Single)
                     {
                         //スコア表示に遷移させるか
-                        int win = GameMain.Instance.CheckGamePad(GameMain.Instance.GameOption.Player[0]);
-                        if (SignedInGamer.SignedInGamers.Count == 0 || win == -1)
+                        int index = GameMain.Instance.CheckGamePad(GameMain.Instance.GameOption.Player[0]);
+                        if (SignedInGamer.SignedInGamers.Count == 0 || index == -1)
                         {
                             NextScene = Octagon.SceneID.Title;
                         }
@@ -383,7 +383,7 @@ namespace Octagon.Cledit
             float down3 = pos.Y + 80.0f * scale;
             float down4 = pos.Y + 106.666664f * scale;
 
-            float uppos1Y = pos1.Y - 106.666664f * scale2;
+            float upup4 = pos1.Y - 106.666664f * scale2;
             float upup3 = pos1.Y - 80.0f * scale2;
             float upup2 = pos1.Y - 53.333332f * scale2;
             float upup1 = pos1.Y - 26.666666f * scale2;
@@ -409,7 +409,7 @@ namespace Octagon.Cledit
                 DrawText(ref NextTextList[7], new Vector2(pos.X, down3), scale, Color.White);
                 DrawText(ref NextTextList[8], new Vector2(pos.X, down4), scale, Color.White);
 
-                DrawText(ref ActiveTextList[0], new Vector2(pos1.X, uppos1Y), scale2, new Color(255, 255, 255, (byte)alpha));
+                DrawText(ref ActiveTextList[0], new Vector2(pos1.X, upup4), scale2, new Color(255, 255, 255, (byte)alpha));
                 DrawText(ref ActiveTextList[1], new Vector2(pos1.X, upup3), scale2, new Color(255, 255, 255, (byte)alpha));
                 DrawText(ref ActiveTextList[2], new Vector2(pos1.X, upup2), scale2, new Color(255, 255, 255, (byte)alpha));
                 DrawText(ref ActiveTextList[3], new Vector2(pos1.X, upup1), scale2, new Color(255, 255, 255, (byte)alpha));

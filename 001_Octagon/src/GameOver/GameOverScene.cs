@@ -48,7 +48,7 @@ namespace Octagon.GameOver {
 		private PacketReader PReader = new PacketReader();
 
 		public GameOverScene() {
-			sceneID = 3;
+			sceneID = (int)Octagon.SceneID.GameOver;
 		}
 
 		public override void Initialize() {

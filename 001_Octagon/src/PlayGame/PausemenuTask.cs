@@ -18,8 +18,6 @@ namespace Octagon.PlayGame
             : base()
         {
             this.parentScene = parentScene;
-
-            ContentManager contentmanager = parentScene.ContentManager;
         }
 
         #region Update and Draw

@@ -51,7 +51,7 @@ namespace Octagon.Score {
 
 		public ScoreScene()
 		{
-			sceneID = 4;
+			sceneID = (int)Octagon.SceneID.Score;
 		}
 
 		public override void Initialize()
@@ -64,7 +64,7 @@ namespace Octagon.Score {
 			spriteBatch = new SpriteBatch(GameMain.Instance.GraphicsDevice);
 			blackMatImage = content.Load<Texture2D>("image/black01");
 
-			uidata = (UIData)content.Load<UIData>("UI/ScoreUI");
+			uidata = content.Load<UIData>("UI/ScoreUI");
 			uidata.TextList = GameMain.Instance.LocalizedText;
 			uimanager = new UIManager(GameMain.Instance.GraphicsDevice);
 
@@ -120,8 +120,8 @@ namespace Octagon.Score {
 							Ranklist[i].Stage = ScoreSceneAdapter.Adapters["st" + (i+1).ToString()];
 							Ranklist[i].GamerTag = ScoreSceneAdapter.Adapters["tag" + (i+1).ToString()];
 
-							Ranklist[i].Score.Value = (float)Scorelist[i].Score;
-							Ranklist[i].MaxChain.Value = (float)Scorelist[i].MaxChain;
+							Ranklist[i].Score.Value = Scorelist[i].Score;
+							Ranklist[i].MaxChain.Value = Scorelist[i].MaxChain;
 							SetStageString(Ranklist[i].Stage, Scorelist[i].Stage);
 							Ranklist[i].GamerTag.NodeData.Text = GetGamerTagString(Scorelist[i].GamerTag);
 							//--文字色変更

@@ -121,7 +121,7 @@ namespace Octagon.Title
 
         public TitleScene()
         {
-            sceneID = 1;
+            sceneID = (int)Octagon.SceneID.Title;
         }
 
         public override void Initialize()
@@ -386,7 +386,7 @@ namespace Octagon.Title
             }
             if (MainMenuScene.IsEnable)
             {
-                int index = GameMain.Instance.CheckGamePad(GameMain.Instance.GameOption.Player[0]);
+                GameMain.Instance.CheckGamePad(GameMain.Instance.GameOption.Player[0]);
             }
 
             if (GameMain.Instance.GameOption.Player[0] != null)
@@ -607,12 +607,12 @@ namespace Octagon.Title
                     {
                         GameMain.Instance.GameOption.sessionMode = SessionMode.Unknown;
 
-                        string title = GameMain.Instance.LocalizedText["error5"];
-                        string discription = GameMain.Instance.LocalizedText["error1"];
+                        string okText = GameMain.Instance.LocalizedText["error5"];
+                        string errorTitle = GameMain.Instance.LocalizedText["error1"];
                         string errormsg = GameMain.Instance.LocalizedText["error2"];
-                        string[] choices = { title };
+                        string[] choices = { okText };
                         Guide.BeginShowMessageBox(GameMain.Instance.GameOption.Player[0].Index,
-                            discription, errormsg, choices,
+                            errorTitle, errormsg, choices,
                             0, MessageBoxIcon.Error, CallbackErrorMessageBox, null);
                     }
                 }
@@ -622,7 +622,7 @@ namespace Octagon.Title
             {
                 NetworkSession session = GameMain.Instance.NetworkManager.NetworkSession;
 
-                bool flag = true;
+                bool allReady = true;
                 LobbyP1Check.NodeData.Visible = false;
                 ILobbyP1Check.NodeData.Visible = false;
                 LobbyP2Check.NodeData.Visible = false;
@@ -691,7 +691,7 @@ namespace Octagon.Title
                     }
                     if (!gamer.IsReady)
                     {
-                        flag = false;
+                        allReady = false;
                     }
 
                     // 新しいプレイヤーがローカルにいる場合にそのプレイヤーに対して音声を有効にします。
@@ -709,12 +709,12 @@ namespace Octagon.Title
 
                 if (GameMain.Instance.NetworkManager.NetworkSession.RemoteGamers.Count == 0)
                 {
-                    flag = false;
+                    allReady = false;
                 }
             
                 if (!isEnd)
                 {
-                    if (flag)
+                    if (allReady)
                     {
                         if (session.IsHost)
                         {
@@ -753,8 +753,6 @@ namespace Octagon.Title
 
         public override void Draw(GameTime gameTime)
         {
-            GraphicsDevice device = GameMain.Instance.GraphicsDevice;
-
             uimanager.Draw(gameTime);
         }
 
@@ -771,12 +769,12 @@ namespace Octagon.Title
 
             if (GameMain.Instance.NetworkManager.IsError || index == -1)
             {
-                string title = GameMain.Instance.LocalizedText["error5"];
-                string discription = GameMain.Instance.LocalizedText["error1"];
+                string okText = GameMain.Instance.LocalizedText["error5"];
+                string errorTitle = GameMain.Instance.LocalizedText["error1"];
                 string errormsg = GameMain.Instance.LocalizedText["error13"];
-                string[] choices = { title };
+                string[] choices = { okText };
                 Guide.BeginShowMessageBox(GameMain.Instance.GameOption.Player[0].Index,
-                    discription, errormsg, choices,
+                    errorTitle, errormsg, choices,
                     0, MessageBoxIcon.Error, CallbackErrorMessageBox, null);
             }
             else
@@ -816,12 +814,12 @@ namespace Octagon.Title
             {
                 if (GameMain.Instance.NetworkManager.IsTagError)
                 {
-                    string title = GameMain.Instance.LocalizedText["error5"];
-                    string discription = GameMain.Instance.LocalizedText["error1"];
+                    string okText = GameMain.Instance.LocalizedText["error5"];
+                    string errorTitle = GameMain.Instance.LocalizedText["error1"];
                     string errormsg = GameMain.Instance.LocalizedText["error13"];
-                    string[] choices = { title };
+                    string[] choices = { okText };
                     Guide.BeginShowMessageBox(GameMain.Instance.GameOption.Player[0].Index,
-                        discription, errormsg, choices,
+                        errorTitle, errormsg, choices,
                         0, MessageBoxIcon.Error, CallbackSerchErrorMessageBox, null);
                 }
                 else
