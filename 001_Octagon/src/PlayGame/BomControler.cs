@@ -85,10 +85,10 @@ namespace Octagon.PlayGame {
                 CharacterPartInfo p = info.Parts[0];
                 Matrix m = TargetEnemy.BoneTransforms[0][p.HitList[0].BoneIndex] * p.Offset * target.Transform;
                 Vector3 v = Vector3.Transform(Vector3.Zero, m);
-                Vector3 tmp3=v-state.Position;
-                if (tmp3!=Vector3.Zero) {
-                    tmp3.Normalize();
-                    vel=tmp3*(vel.Length());                    
+                Vector3 toTarget=v-state.Position;
+                if (toTarget!=Vector3.Zero) {
+                    toTarget.Normalize();
+                    vel=toTarget*(vel.Length());                    
                 }
             }
                 

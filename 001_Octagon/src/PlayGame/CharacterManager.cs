@@ -143,8 +143,8 @@ namespace Octagon.PlayGame
                 writer.Write((uint)tmppos.PackedValue);
                 HalfSingle tmpposy = new HalfSingle(add.State.Position.Y);
                 writer.Write((ushort)tmpposy.PackedValue);
-                float val = 40.58451f;
-                writer.Write((byte)(add.State.Angle * val));
+                float angleToByte = 40.58451f;
+                writer.Write((byte)(add.State.Angle * angleToByte));
             }
 
             return add;
@@ -274,8 +274,8 @@ namespace Octagon.PlayGame
                     HalfSingle tmpposy = new HalfSingle(work.State.Position.Y);
                     writer.Write((ushort)tmpposy.PackedValue);
 
-                    float val = 40.58451f;
-                    writer.Write((byte)(work.State.Angle * val));
+                    float angleToByte = 40.58451f;
+                    writer.Write((byte)(work.State.Angle * angleToByte));
 
                     HalfSingle tmpradius = new HalfSingle(work.State.Radius);
                     writer.Write((ushort)tmpradius.PackedValue);
@@ -332,7 +332,7 @@ namespace Octagon.PlayGame
                         CharacterDetailesType detailes = (CharacterDetailesType)reader.ReadByte();
                         CharcterColor color = (CharcterColor)reader.ReadByte();
 
-                        int revivalevent = reader.ReadUInt16();
+                        int revivalTime = reader.ReadUInt16();
 
                         HalfVector2 tmppos = new HalfVector2();
                         tmppos.PackedValue = reader.ReadUInt32();
@@ -343,8 +343,8 @@ namespace Octagon.PlayGame
                         tmpposy.PackedValue = reader.ReadUInt16();
                         pos.Y = tmpposy.ToSingle();
 
-                        float val = 1.0f / 40.58451f;
-                        float angle = reader.ReadByte() * val;
+                        float byteToAngle = 1.0f / 40.58451f;
+                        float angle = reader.ReadByte() * byteToAngle;
 
                         CharacterState state = new CharacterState();
                         state.type = type;
@@ -356,7 +356,7 @@ namespace Octagon.PlayGame
                         state.Power = 3;
                         state.Angle = angle;
                         state.InitAngle = angle;
-                        state.RevivalTime = revivalevent;
+                        state.RevivalTime = revivalTime;
 
                         work.Reset(ref state);
 
@@ -378,7 +378,7 @@ namespace Octagon.PlayGame
 
                 case GamePacketType.UpdateObj:
                     {
-                        var platform = reader.ReadByte();
+                        var stateType = reader.ReadByte();
                         CharcterColor color = (CharcterColor)reader.ReadByte();
 
                         HalfVector2 tmpvel = new HalfVector2();
@@ -396,8 +396,8 @@ namespace Octagon.PlayGame
                         tmpposy.PackedValue = reader.ReadUInt16();
                         pos.Y = tmpposy.ToSingle();
 
-                        float val = 1.0f / 40.58451f;
-                        float angle = reader.ReadByte() * val;
+                        float byteToAngle = 1.0f / 40.58451f;
+                        float angle = reader.ReadByte() * byteToAngle;
 
                         HalfSingle tmpradius = new HalfSingle();
                         tmpradius.PackedValue = reader.ReadUInt16();

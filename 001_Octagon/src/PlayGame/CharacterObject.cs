@@ -22,7 +22,7 @@ namespace Octagon.PlayGame
 
         protected internal CharacterObject Next = null;
 
-        private CharacterStateType oldtype = CharacterStateType.Entrance;
+        private CharacterStateType oldstate = CharacterStateType.Entrance;
 
         private bool isremoto = false;
 
@@ -120,17 +120,17 @@ namespace Octagon.PlayGame
             this.shoteffect = new SpriteEffect();
             if (CharacterObject.seqshot == null)
             {
-                CharacterObject.seqshot = new Sequence[9];
-                CharacterObject.seqshot[0] = GameTask.Instance.EffectRender.Animation.Sequence["Shot_R"];
-                CharacterObject.seqshot[1] = GameTask.Instance.EffectRender.Animation.Sequence["Shot_G"];
-                CharacterObject.seqshot[2] = GameTask.Instance.EffectRender.Animation.Sequence["Shot_B"];
-                CharacterObject.seqshot[3] = GameTask.Instance.EffectRender.Animation.Sequence["Shot_Y"];
-                CharacterObject.seqshot[4] = GameTask.Instance.EffectRender.Animation.Sequence["PlayerMove"];
+                CharacterObject.seqshot = new Sequence[(int)CharacterEffect.Effect_MAX];
+                CharacterObject.seqshot[(int)CharacterEffect.Red] = GameTask.Instance.EffectRender.Animation.Sequence["Shot_R"];
+                CharacterObject.seqshot[(int)CharacterEffect.Green] = GameTask.Instance.EffectRender.Animation.Sequence["Shot_G"];
+                CharacterObject.seqshot[(int)CharacterEffect.Blue] = GameTask.Instance.EffectRender.Animation.Sequence["Shot_B"];
+                CharacterObject.seqshot[(int)CharacterEffect.Yellow] = GameTask.Instance.EffectRender.Animation.Sequence["Shot_Y"];
+                CharacterObject.seqshot[(int)CharacterEffect.Move] = GameTask.Instance.EffectRender.Animation.Sequence["PlayerMove"];
                              
-                CharacterObject.seqshot[5] = GameTask.Instance.EffectRender.Animation.Sequence["Move_R"];
-                CharacterObject.seqshot[6] = GameTask.Instance.EffectRender.Animation.Sequence["Move_G"];
-                CharacterObject.seqshot[7] = GameTask.Instance.EffectRender.Animation.Sequence["Move_B"];
-                CharacterObject.seqshot[8] = GameTask.Instance.EffectRender.Animation.Sequence["Move_Y"];
+                CharacterObject.seqshot[(int)CharacterEffect.Move_R] = GameTask.Instance.EffectRender.Animation.Sequence["Move_R"];
+                CharacterObject.seqshot[(int)CharacterEffect.Move_G] = GameTask.Instance.EffectRender.Animation.Sequence["Move_G"];
+                CharacterObject.seqshot[(int)CharacterEffect.Move_B] = GameTask.Instance.EffectRender.Animation.Sequence["Move_B"];
+                CharacterObject.seqshot[(int)CharacterEffect.Move_Y] = GameTask.Instance.EffectRender.Animation.Sequence["Move_Y"];
             }
             this.waveeffect = new SpriteEffect();
             
@@ -333,10 +333,10 @@ namespace Octagon.PlayGame
                     * Xna.Matrix.CreateTranslation(this.state.Position);
             }
 
-            if (this.oldtype != this.state.State)
+            if (this.oldstate != this.state.State)
             {
                 this.state.EffectTime = TimeSpan.Zero;
-                this.oldtype = this.state.State;
+                this.oldstate = this.state.State;
 
                 this.state.InvincibleCount = 0;
 
@@ -376,20 +376,20 @@ namespace Octagon.PlayGame
                 this.shoteffect.Reset();
                 this.shoteffect.Position = this.state.Position;
                 this.shoteffect.Timer = (int)this.state.Time.TotalMilliseconds;
-                this.shoteffect.Sequence = seqshot[0];
+                this.shoteffect.Sequence = seqshot[(int)CharacterEffect.Red];
                 switch (this.state.color)
                 {
                 case CharcterColor.Red:
-                    this.shoteffect.Sequence = CharacterObject.seqshot[0];
+                    this.shoteffect.Sequence = CharacterObject.seqshot[(int)CharacterEffect.Red];
                     break;
                 case CharcterColor.Blue:
-                    this.shoteffect.Sequence = CharacterObject.seqshot[2];
+                    this.shoteffect.Sequence = CharacterObject.seqshot[(int)CharacterEffect.Blue];
                     break;
                 case CharcterColor.Green:
-                    this.shoteffect.Sequence = CharacterObject.seqshot[1];
+                    this.shoteffect.Sequence = CharacterObject.seqshot[(int)CharacterEffect.Green];
                     break;
                 case CharcterColor.Yellow:
-                    this.shoteffect.Sequence = CharacterObject.seqshot[3];
+                    this.shoteffect.Sequence = CharacterObject.seqshot[(int)CharacterEffect.Yellow];
                     break;
                 }
                 this.shoteffect.Scale = this.state.Radius;
@@ -410,20 +410,20 @@ namespace Octagon.PlayGame
                 this.shoteffect.Reset();
                 this.shoteffect.Position = this.state.Position;
                 this.shoteffect.Timer = (int)this.state.Time.TotalMilliseconds;
-                this.shoteffect.Sequence = seqshot[4];
+                this.shoteffect.Sequence = seqshot[(int)CharacterEffect.Move];
                 switch (this.state.color)
                 {
                     case CharcterColor.Red:
-                        this.shoteffect.Sequence = CharacterObject.seqshot[5];
+                        this.shoteffect.Sequence = CharacterObject.seqshot[(int)CharacterEffect.Move_R];
                         break;
                     case CharcterColor.Blue:
-                        this.shoteffect.Sequence = CharacterObject.seqshot[7];
+                        this.shoteffect.Sequence = CharacterObject.seqshot[(int)CharacterEffect.Move_B];
                         break;
                     case CharcterColor.Green:
-                        this.shoteffect.Sequence = CharacterObject.seqshot[6];
+                        this.shoteffect.Sequence = CharacterObject.seqshot[(int)CharacterEffect.Move_G];
                         break;
                     case CharcterColor.Yellow:
-                        this.shoteffect.Sequence = CharacterObject.seqshot[8];
+                        this.shoteffect.Sequence = CharacterObject.seqshot[(int)CharacterEffect.Move_Y];
                         break;
                 }
 

@@ -469,7 +469,7 @@ namespace Octagon.PlayGame
 					}
 					else
 					{
-						p.Texture.SetValue( ( Texture )param.Texture );
+						p.Texture.SetValue( param.Texture );
 					}
 
 					// HSV

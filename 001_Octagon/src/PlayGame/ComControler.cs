@@ -16,7 +16,7 @@ namespace Octagon.PlayGame
         const int AIInterval = 30;
         //AIカウンタ
         int AICounter;
-        int AICounter2;
+        int SerchCounter;
         Random rand;
         static int seed;
         bool isBore;
@@ -43,16 +43,13 @@ namespace Octagon.PlayGame
         public override void Update(GameTime gameTime, ref CharacterState state)
         {
 
-            float time = (float)gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
-
             //キャラクタ情報取得
             CharacterInfo info = CharacterManager.InfoList[state.detailes];
             
             //現在値取得
             Vector3 position = state.Position;
-            Vector3 velocity = state.Velocity;
 
-            bool check = false;
+            bool hitWall = false;
 
             //PathTime加算
             state.AITime += gameTime.ElapsedGameTime.Milliseconds;
@@ -147,7 +144,7 @@ namespace Octagon.PlayGame
                 //壁より反射
                 if (GameTask.Instance.Field.Bounce_Move(gameTime.ElapsedGameTime.Milliseconds, ref pos, ref vel, state.Radius) != 0)
                 {
-                    check = true;
+                    hitWall = true;
                 }
                 state.Position = pos;
                 state.Velocity = vel;
@@ -167,14 +164,12 @@ namespace Octagon.PlayGame
                 CheckHitFieldObject(ref state);
 
 
-                Vector3 beforePos = state.Position;
-
                 Vector3 pos = state.Position;
                 Vector3 vel = state.Velocity;
                 //壁より反射
                 if (GameTask.Instance.Field.Bounce_Move(gameTime.ElapsedGameTime.Milliseconds, ref pos, ref vel, state.Radius) != 0)
                 {
-                    check = true;
+                    hitWall = true;
                 }
                 state.Position = pos;
                 state.Velocity = vel;
@@ -341,14 +336,12 @@ namespace Octagon.PlayGame
                 //フィールドとの判定
                 CheckHitFieldObject(ref state);
 
-                Vector3 beforePos = state.Position;
-
                 Vector3 pos = state.Position;
                 Vector3 vel = state.Velocity;
                 //壁より反射
                 if (GameTask.Instance.Field.Bounce_Move(gameTime.ElapsedGameTime.Milliseconds, ref pos, ref vel, state.Radius) != 0)
                 {
-                    check = true;
+                    hitWall = true;
 
                     //丸い時だったら、あたったら止める
                     if (info.Behavior != null
@@ -376,7 +369,7 @@ namespace Octagon.PlayGame
                 Vector3 dir = position - state.Position;
                 dir.Normalize();
 
-                float angle = (float)Math.Atan2((double)dir.X, (double)dir.Z);
+                float angle = (float)Math.Atan2(dir.X, dir.Z);
 
                 float len = dir.Length();
                 if (0 < len)
@@ -410,7 +403,7 @@ namespace Octagon.PlayGame
             }
 
             //壁破壊
-            if (check
+            if (hitWall
                 && info.Behavior != null
                 && info.Behavior.Wallbreak)
             {
@@ -455,7 +448,7 @@ namespace Octagon.PlayGame
 
          
             AICounter--;
-            AICounter2--;
+            SerchCounter--;
         }
 
 
@@ -541,7 +534,6 @@ namespace Octagon.PlayGame
                             {
                                 //キャラパーツの位置
                                 Vector3 partsPos = Vector3.Transform(Vector3.Zero, mat);
-                                BoundingSphere partsBs = new BoundingSphere(partsPos, hit.Radius);
 
                                 Vector3 dir = state.Position - partsPos;
                                 float dis = hit.Radius + state.Radius;
@@ -567,10 +559,10 @@ namespace Octagon.PlayGame
                                 Vector3 hitpoint;
                                 if (partsOBB.Intersects(ref bs, out hitpoint))
                                 {
-                                    Vector3 beforepos = state.Position - hitpoint;
+                                    Vector3 offset = state.Position - hitpoint;
 
 
-                                    if (beforepos.Length() < state.Radius)
+                                    if (offset.Length() < state.Radius)
                                     {
                                         Vector3 dir = state.Position - hitpoint;
                                         if (dir != Vector3.Zero)
@@ -723,9 +715,9 @@ namespace Octagon.PlayGame
 
 
                 //２ベクトル間を測る
-                Vector3 now2 = currentVel;
-                now2.Normalize();
-                targetVel = Vector3.SmoothStep(now2, targetVel, 0.8f);
+                Vector3 now = currentVel;
+                now.Normalize();
+                targetVel = Vector3.SmoothStep(now, targetVel, 0.8f);
 
                 targetVel.Normalize();
 
@@ -734,9 +726,9 @@ namespace Octagon.PlayGame
                 targetVel *= speed;
 
 
-                if (AICounter2 <= 0)
+                if (SerchCounter <= 0)
                 {
-                    AICounter2 = AIInterval;
+                    SerchCounter = AIInterval;
                     state.Velocity = targetVel;
 
                     CharacterObject enemyobj = CharacterManager.ActiveObjectTop;
@@ -758,9 +750,9 @@ namespace Octagon.PlayGame
                             if (bs.Intersects(enemyBs))
                             {
                                 //ぶつかった相手の位置から角度を求める
-                                Vector3 enemyp = GetShotVelHitEnemyParts(ref state, ref checkState.Position);
+                                Vector3 reflectVel = GetShotVelHitEnemyParts(ref state, ref checkState.Position);
 
-                                state.Velocity = Vector3.SmoothStep(state.Velocity, enemyp, 0.5f);
+                                state.Velocity = Vector3.SmoothStep(state.Velocity, reflectVel, 0.5f);
                                 state.Velocity.Normalize();
 
                                 state.Velocity *= speed;
@@ -779,9 +771,9 @@ namespace Octagon.PlayGame
                             if (bs.Intersects(enemyBs))
                             {
                                 //ぶつかった相手の位置から角度を求める
-                                Vector3 np = GetShotVelHitEnemyParts(ref state, ref checkState.Position);
+                                Vector3 reflectVel = GetShotVelHitEnemyParts(ref state, ref checkState.Position);
 
-                                state.Velocity = Vector3.SmoothStep(state.Velocity, np, 0.5f);
+                                state.Velocity = Vector3.SmoothStep(state.Velocity, reflectVel, 0.5f);
                                 state.Velocity.Normalize();
                                 state.Velocity *= 0.07f;
                             }

@@ -102,10 +102,10 @@ namespace Octagon.PlayGame
 		{
 			//カメラの自然さを出すために注目点を調整
 			float rate = 0.7f;
-			Vector3 tmp = pos * rate;
+			Vector3 lookAt = pos * rate;
 
-			tmp.Y = pos.Y;
-			LookAt = tmp;
+			lookAt.Y = pos.Y;
+			LookAt = lookAt;
 		}
 		
 	}

@@ -89,17 +89,17 @@ namespace Octagon.PlayGame
             {
                 float time = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
 
-                Vector3 vec2 = before - state.Position;
-                vec2.Normalize();
+                Vector3 dir = before - state.Position;
+                dir.Normalize();
 
-                float angle2 = (float)Math.Atan2(vec2.X, vec2.Z);
-                float speed = vec2.Length();
+                float targetAngle = (float)Math.Atan2(dir.X, dir.Z);
+                float len = dir.Length();
 
-                if (0 < speed)
+                if (0 < len)
                 {
                     float ROT = MathHelper.ToRadians(720.0f);
 
-                    float t = angle2 - state.Angle;
+                    float t = targetAngle - state.Angle;
 
                     while (t < MathHelper.ToRadians(-180.0f))
                     {
@@ -124,7 +124,7 @@ namespace Octagon.PlayGame
                     }
                     else
                     {
-                        state.Angle = angle2;
+                        state.Angle = targetAngle;
                     }
                 }
             }

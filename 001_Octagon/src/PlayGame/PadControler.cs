@@ -145,8 +145,6 @@ namespace Octagon.PlayGame
 					state.Velocity = Vector3.Zero;
 				}
 
-				CharacterObject	CharacterList = this.CharacterManager.ActiveObjectTop;
-
 				byte HitLv = 0;
 				byte RimitLv = 0;
 
@@ -187,9 +185,9 @@ namespace Octagon.PlayGame
 								}
 								SoundManager.SimplePlay(OctSE.Damage);
 
-								NetworkSession networkManager = GameMain.Instance.NetworkManager.NetworkSession;
+								NetworkSession session = GameMain.Instance.NetworkManager.NetworkSession;
 								PacketWriter	packetWiter = GameTask.Instance.PacketWriter;
-								if (networkManager != null)
+								if (session != null)
 								{
 									packetWiter.Write((byte)GamePacketType.SetInvin); // 被弾
 									packetWiter.Write(state.id);
@@ -200,7 +198,7 @@ namespace Octagon.PlayGame
 							GameTask.Instance.SetShield(HitLv);
 							if (RimitLv > 0)
 							{
-								GameTask.Instance.SetShieldMax(-(int)RimitLv);
+								GameTask.Instance.SetShieldMax(-RimitLv);
 							}
 						}
 					}
@@ -268,7 +266,6 @@ namespace Octagon.PlayGame
 									if (hitInfo.HitType == HitType.Sphere)
 									{
 										Vector3 BallCenter = Vector3.Transform(Vector3.Zero, transform);
-										BoundingSphere ball = new BoundingSphere(BallCenter, hitInfo.Radius);
 
 										Vector3 dVector = state.Position - BallCenter;
 										float sumRadius = hitInfo.Radius + state.Radius;
@@ -391,7 +388,7 @@ namespace Octagon.PlayGame
 			camera.SetLookAt(state.Position);
 
 			float elapsedSec = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
-			Matrix view = ((OctagonLibrary.Graphics.Camera)camera).View;
+			Matrix view = camera.View;
 			float camYaw = (float)Math.Atan2(view.M12, view.M32);
 			
 			float moveAngle = 0f;
@@ -432,7 +429,7 @@ namespace Octagon.PlayGame
 			if (0f < moveSpeed || 0f < shotSpeed)
 			{
 				// 高速回転
-				float max_maniver = MathHelper.ToRadians(720);	// 1秒間に回る角度 [rad]		 
+				float max_maniver = m_HdgVel;	// 1秒間に回る角度 [rad]		 
 				
 				float diff;
 				diff = moveAngle - state.Angle;
@@ -504,7 +501,7 @@ namespace Octagon.PlayGame
 				state.Velocity += shotMoveVector * moveSpeed * m_PosAcc * elapsedSec;
 			}
 
-			state.Velocity *= (float)Math.Pow(0.001f, (double)elapsedSec);
+			state.Velocity *= (float)Math.Pow(0.001f, elapsedSec);
 		}
 
 		private void OperateShot(GameTime gameTime, ref CharacterState state)
@@ -611,29 +608,29 @@ namespace Octagon.PlayGame
 		private void GenerateShot(GameTime gameTime, ref CharacterState state)
 		{
 			float shield = GameTask.Instance.Shield;
-			bool issize = false;
+			bool isPress = false;
 			if (PadState.IsPress(Buttons.A))
 			{
 				ShotState.color = CharcterColor.Red;
-				issize = true;
+				isPress = true;
 			}
 			else if (PadState.IsPress(Buttons.B))
 			{
 				ShotState.color = CharcterColor.Blue;
-				issize = true;
+				isPress = true;
 			}
 			else if (PadState.IsPress(Buttons.X))
 			{
 				ShotState.color = CharcterColor.Green;
-				issize = true;
+				isPress = true;
 			}
 			else if (PadState.IsPress(Buttons.Y))
 			{
 				ShotState.color = CharcterColor.Yellow;
-				issize = true;
+				isPress = true;
 			}
 
-			if (issize && shield > 0)
+			if (isPress && shield > 0)
 			{
 				ShotControler	controler = GetShotControler();
 				if (controler != null)
@@ -659,7 +656,7 @@ namespace Octagon.PlayGame
 				}
 			}
 
-			if (issize && shield == 0)
+			if (isPress && shield == 0)
 			{
 				this.VibrationTimer = 100;
 				this.VibrationLevel_L = 0;
@@ -816,15 +813,15 @@ namespace Octagon.PlayGame
 					CharacterState cstate = character.State;
 					if (controler.Target.State.color == cstate.color)
 					{
-						bool flg = false;
+						bool isTargeted = false;
 						for (int j = 0; j < 8; j++)
 						{
 							if (bomcontroler[j].IsActive && bomcontroler[j].TargetEnemy == character)
 							{
-								flg = true;
+								isTargeted = true;
 							}
 						}
-						if (!flg)
+						if (!isTargeted)
 						{
 							controler.TargetEnemy = character;
 							return;
@@ -840,15 +837,15 @@ namespace Octagon.PlayGame
 					CharacterState cstate = character.State;
 					if (controler.Target.State.color == cstate.color)
 					{
-						bool flg = false;
+						bool isTargeted = false;
 						for (int j = 0; j < 8; j++)
 						{
 							if (bomcontroler[j].IsActive && bomcontroler[j].TargetEnemy == character)
 							{
-								flg = true;
+								isTargeted = true;
 							}
 						}
-						if (!flg)
+						if (!isTargeted)
 						{
 							controler.TargetEnemy = character;
 							return;

@@ -210,7 +210,7 @@ namespace Octagon.PlayGame
                 {
                     comboX = 0.0f;
                     comboScene = "ChainComboL";
-                    UIAdapter = new UISceneAdapter((NodeData)uidata.Scenes["Player1"]);
+                    UIAdapter = new UISceneAdapter(uidata.Scenes["Player1"]);
                     UIAdapter.usePadIndex1 = true;
                     UIAdapter.usePadIndex2 = false;
                 }
@@ -218,7 +218,7 @@ namespace Octagon.PlayGame
                 {
                     comboX = 800.0f;
                     comboScene = "ChainCombo";
-                    UIAdapter = new UISceneAdapter((NodeData)uidata.Scenes["Player2"]);
+                    UIAdapter = new UISceneAdapter(uidata.Scenes["Player2"]);
                     UIAdapter.usePadIndex2 = true;
                     UIAdapter.usePadIndex1 = false;
                 }
@@ -244,10 +244,10 @@ namespace Octagon.PlayGame
                     combo[i] = new ComboGauge();
                     combo[i].isBlank = true;
                     combo[i].controler = null;
-                    combo[i].ComboUI = new UISceneAdapter((NodeData)uidata.Scenes[comboScene]);
-                    ((UINodeAdapter)combo[i].ComboUI).Position = comboPosition;
+                    combo[i].ComboUI = new UISceneAdapter(uidata.Scenes[comboScene]);
+                    combo[i].ComboUI.Position = comboPosition;
                     combo[i].Value = combo[i].ComboUI.Adapters["ChainScore"];
-                    combo[i].ReturnFrame = ((UINodeAdapter)combo[i].ComboUI).GetNamedFrame("Return");
+                    combo[i].ReturnFrame = combo[i].ComboUI.GetNamedFrame("Return");
 
                     comboPosition.Y += 100.0f;
                 }
@@ -328,7 +328,7 @@ namespace Octagon.PlayGame
                     bombdraw = bomblv;
             }
 
-            ScoreAdapter.Value = (float)this.Score;
+            ScoreAdapter.Value = this.Score;
             BombAdapter.Value = bombdraw;
 
             if (bomblv >= 100.0f)
@@ -364,15 +364,15 @@ namespace Octagon.PlayGame
                 //　使われているゲージなら
                 if (combo[i].ComboUI.IsEnable && !combo[i].isBlank)
                 {
-                    bool sendReturn = true;
+                    bool inUse = true;
 
                     // コントロールがなくて、ローカルの場合
                     if (isremoto == false && combo[i].controler == null)
                     {
                         // 使用中を解除して戻すフレームを発動
                         combo[i].isBlank = true;
-                        ((UINodeAdapter)combo[i].ComboUI).SetNamedFrame(combo[i].ReturnFrame);
-                        sendReturn = false;
+                        combo[i].ComboUI.SetNamedFrame(combo[i].ReturnFrame);
+                        inUse = false;
                     }
 
                     NetworkSession ns = GameMain.Instance.NetworkManager.NetworkSession;
@@ -389,7 +389,7 @@ namespace Octagon.PlayGame
                             packetWriter.Write((byte)GamePacketType.SyncCombo);
                             packetWriter.Write((byte)i);
                             packetWriter.Write((byte)combo[i].Value.Value);
-                            packetWriter.Write(sendReturn);
+                            packetWriter.Write(inUse);
                         }
                     }
                 }
@@ -434,10 +434,10 @@ namespace Octagon.PlayGame
         /// <summary>
         /// COLOR COMBO期間同期
         /// </summary>
-        public void SyncChainCombo(byte index, byte value, bool Blank)
+        public void SyncChainCombo(byte index, byte value, bool inUse)
         {
             //　リモートからの使用許可
-            if (Blank)
+            if (inUse)
             {
                 if(!combo[index].ComboUI.IsEnable)
                 {
@@ -450,7 +450,7 @@ namespace Octagon.PlayGame
                 }
 
                 // コンボ値設定
-                combo[index].Value.Value = (float)value;
+                combo[index].Value.Value = value;
             }
             //　リモートからの使用取り消し要求
             else
@@ -458,7 +458,7 @@ namespace Octagon.PlayGame
                 if(combo[index].ComboUI.IsEnable)
                 {
                     combo[index].isBlank = true;
-                    ((UINodeAdapter)combo[index].ComboUI).SetNamedFrame(combo[index].ReturnFrame);
+                    combo[index].ComboUI.SetNamedFrame(combo[index].ReturnFrame);
                 }
             }
         }

@@ -158,7 +158,7 @@ namespace Octagon.PlayGame {
                             comboui = pinfo.SetChainCombo(this);
                         }
                         if (comboui != null) {
-                            comboui.Value.Value = (float)comboLevel;
+                            comboui.Value.Value = comboLevel;
                             GameTask.Instance.MaxChain = comboLevel;
                         }
                     }
@@ -226,17 +226,16 @@ namespace Octagon.PlayGame {
                             Matrix m = obj.BoneTransforms[i][h.BoneIndex] * p.Offset * objstate.Transform;
                             if (h.HitType == OctagonLibrary.Character.HitType.Sphere) {
                                 Vector3 v = Vector3.Transform(Vector3.Zero, m);
-                                BoundingSphere hitbb = new BoundingSphere(v, h.Radius);
-                                Vector3 tmp = state.Position - v;
-                                float tmpLen = h.Radius + state.Radius;
-                                if (tmp.Length() < tmpLen) {
+                                Vector3 dir = state.Position - v;
+                                float sumRadius = h.Radius + state.Radius;
+                                if (dir.Length() < sumRadius) {
                                     if (objstate.color == state.color && v.Y >= 9.0f) {
                                         isDestroy = true;
                                         isDestoroy = true;
                                     }
                                     else {
-                                        tmp.Normalize();
-                                        state.Position = v + tmp * tmpLen;
+                                        dir.Normalize();
+                                        state.Position = v + dir * sumRadius;
                                         state.Position.Y = 10f;
                                         ScoreBonus = 10.0f;
 
@@ -254,13 +253,13 @@ namespace Octagon.PlayGame {
 
                                 Vector3 v = new Vector3();
                                 if (obb.Intersects(ref b, out v)) {
-                                        Vector3 tmp = state.Position - v;
-                                        if (tmp.Length() < state.Radius) {
-                                            Vector3 tmp2 = state.Position - v;
-                                            if (tmp2 != Vector3.Zero) {
-                                                tmp2.Normalize();
+                                        Vector3 offset = state.Position - v;
+                                        if (offset.Length() < state.Radius) {
+                                            Vector3 dir = state.Position - v;
+                                            if (dir != Vector3.Zero) {
+                                                dir.Normalize();
                                             }
-                                            state.Position = v + tmp2 * (state.Radius+1f);
+                                            state.Position = v + dir * (state.Radius+1f);
                                             state.Position.Y = 10f;
                                         }                                 
                                          // 跳ね返りベクトルを求める

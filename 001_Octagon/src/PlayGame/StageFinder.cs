@@ -130,16 +130,16 @@ namespace Octagon.PlayGame
                             }
                             break;
                         case GamePacketType.SyncCombo:
-                            byte ccount = PReader.ReadByte();
+                            byte comboIndex = PReader.ReadByte();
                             byte chaincount = PReader.ReadByte();
-                            bool IsTyouten = PReader.ReadBoolean();
+                            bool inUse = PReader.ReadBoolean();
                             if (GameMain.Instance.GameOption.sessionMode == SessionMode.Client)
                             {
-                                GameTask.Instance.Player1.SyncChainCombo(ccount, chaincount, IsTyouten);
+                                GameTask.Instance.Player1.SyncChainCombo(comboIndex, chaincount, inUse);
                             }
                             else
                             {
-                                GameTask.Instance.Player2.SyncChainCombo(ccount, chaincount, IsTyouten);
+                                GameTask.Instance.Player2.SyncChainCombo(comboIndex, chaincount, inUse);
                             }
                             break;
                         case GamePacketType.MaxChain:
@@ -186,8 +186,8 @@ namespace Octagon.PlayGame
                 case StageCommandType.Fade:
                     byte startValue = PReader.ReadByte();
                     byte endValue = PReader.ReadByte();
-                    int frame = PReader.ReadUInt16();
-                    GameTask.Instance.SetFade(startValue,endValue,frame);
+                    int time = PReader.ReadUInt16();
+                    GameTask.Instance.SetFade(startValue,endValue,time);
                     break;
                 case StageCommandType.Player:
                     HalfVector2 ExactPos = new HalfVector2();
