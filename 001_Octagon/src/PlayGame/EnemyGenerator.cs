@@ -110,7 +110,7 @@ namespace Octagon.PlayGame
                     break;
                 }
 
-                if (!IsEnemyList())
+                if (!HasEmptySlot())
                 {
                     break;
                 }
@@ -440,7 +440,7 @@ namespace Octagon.PlayGame
             return c;
         }
 
-        bool IsEnemyList()
+        bool HasEmptySlot()
         {
             for (int i = 0; i < ActiveObj.Length; i++)
             {

@@ -44,7 +44,7 @@ namespace Octagon.PlayGame
 
 		// The Geometries
 		private Model model;
-		private Model model2;
+		private Model modelUnder;
 		private Texture blankTex;
 
 		/// <summary>
@@ -60,7 +60,7 @@ namespace Octagon.PlayGame
 
 		/// <summary> フィールドのモデルのワールド化行列の配列</summary>
 		private Matrix[] transforms;
-		private Matrix[] transforms2;
+		private Matrix[] transformsUnder;
 
 		/// <summary>回転タイマー</summary>
 		private float RotTimer;
@@ -85,7 +85,7 @@ namespace Octagon.PlayGame
 		/// <summary>
 		/// フィールドブレイク時のフィールドモデルの高さ
 		/// </summary>
-		private float upfieldheight = 1000;
+		private float upfieldheight = Breakheight;
 
 		/// <summary>
 		/// フィールブレイク時の地面の
@@ -95,7 +95,7 @@ namespace Octagon.PlayGame
 		private Model modelFieldbreak;
 		private AnimationPlayer Animationplayer;
 		private AnimationClip ClipFieldbreak;
-		private Matrix[] transforms3;
+		private Matrix[] transformsFieldbreak;
 		private TimeSpan TimeFieldbreak;
 
 		private ContentManager content;
@@ -210,7 +210,7 @@ namespace Octagon.PlayGame
 
 			//モデルのロード
 			model = content.Load<Model>(FieldName);
-			model2 = content.Load<Model>(UnderName);
+			modelUnder = content.Load<Model>(UnderName);
 			blankTex = content.Load<Texture>("model/blank");
 			//ステージブレイク用のモデルのロード
 
@@ -221,7 +221,7 @@ namespace Octagon.PlayGame
 			ClipFieldbreak = AD.AnimationClips["Field_fl_anim"];
 			ClipFieldbreak.Decompose();
 			ClipFieldbreak.OptimizeModel(modelFieldbreak);
-			transforms3 = new Matrix[modelFieldbreak.Bones.Count];
+			transformsFieldbreak = new Matrix[modelFieldbreak.Bones.Count];
 			TimeFieldbreak = new TimeSpan();
 
 			//この壁に始点と終点を投げ行き止まりがないかを調べる
@@ -233,7 +233,7 @@ namespace Octagon.PlayGame
 
 			//絶対位置の取得用の行列のを格納するのを作る
 			transforms = new Matrix[model.Bones.Count];
-			transforms2 = new Matrix[model2.Bones.Count];
+			transformsUnder = new Matrix[modelUnder.Bones.Count];
 
 			foreach (ModelMesh mesh in model.Meshes)
 			{
@@ -251,7 +251,7 @@ namespace Octagon.PlayGame
 
 				}
 			}
-			foreach (ModelMesh mesh in model2.Meshes)
+			foreach (ModelMesh mesh in modelUnder.Meshes)
 			{
 				for (int i = 0; i < mesh.MeshParts.Count; i++)
 				{
@@ -319,13 +319,13 @@ namespace Octagon.PlayGame
 		private void _CreateFieldVertices()
 		{
 			// デカさ調整
-			Vector3 fieldV = new Vector3(0.0f, 0.0f, GetFieldRadius(radius, 8));
+			Vector3 fieldV = new Vector3(0.0f, 0.0f, GetFieldRadius(radius, edge));
 
-			const float step = MathHelper.TwoPi / 8f;// 円周を８角形で割る
+			const float step = MathHelper.TwoPi / edge;// 円周を８角形で割る
 			const float startAngle = step / 2f;
 
 			// 円形を８角形で分割する
-			for (int n = 0; n != 8; n++)
+			for (int n = 0; n != edge; n++)
 			{
 				float angle = startAngle + step * n;// 一番うまい具合に8角形で割れるとこからスタート
 
@@ -354,11 +354,11 @@ namespace Octagon.PlayGame
 		{
 			// デカさ調整
 			Vector3 fieldV = new Vector3(0.0f, 0.0f, radius);
-			const float step = MathHelper.TwoPi / 8f;// 円周を８角形で割る
+			const float step = MathHelper.TwoPi / edge;// 円周を８角形で割る
 			const float startAngle = 0f;
 
 			// 円形を８角形で分割する
-			for (int n = 0; n != 8; n++)
+			for (int n = 0; n != edge; n++)
 			{
 				float angle = startAngle + step * n;// 一番うまい具合に8角形で割れるとこからスタート
 
@@ -398,11 +398,11 @@ namespace Octagon.PlayGame
 				}
 				else if (RotTimer < 1240)//床を揺らして止める時間を作るタイマー
 				{					
-					float test = (RotTimer-200) / radius;
+					float swing = (RotTimer-200) / radius;
 					
-					test *= -5;float max = -55;
-					if(test < max)test = max;
-					vt = MathHelper.ToRadians(test+8 );
+					swing *= -5;float max = -55;
+					if(swing < max)swing = max;
+					vt = MathHelper.ToRadians(swing+8 );
 				}
 				else
 				{
@@ -461,7 +461,7 @@ namespace Octagon.PlayGame
 			}
 			//3Dモデルの絶対位置取得
 			model.CopyAbsoluteBoneTransformsTo(transforms);
-			model2.CopyAbsoluteBoneTransformsTo(transforms2);
+			modelUnder.CopyAbsoluteBoneTransformsTo(transformsUnder);
 
 			if (isFieldbreak)
 			{
@@ -480,7 +480,7 @@ namespace Octagon.PlayGame
 				}
 			}
 
-			Animationplayer.Update(ClipFieldbreak, ref TimeFieldbreak, transforms3);
+			Animationplayer.Update(ClipFieldbreak, ref TimeFieldbreak, transformsFieldbreak);
 
 			surface.Update(gameTime);
 
@@ -529,7 +529,7 @@ namespace Octagon.PlayGame
 
 					if (partEffect.Texture != null)
 					{
-						effect.CommonParam.Texture.SetValue((Texture)partEffect.Texture);
+						effect.CommonParam.Texture.SetValue(partEffect.Texture);
 					}
 					else
 					{
@@ -567,9 +567,9 @@ namespace Octagon.PlayGame
 			// グラフィックデバイスを取ってくる
 			GraphicsDevice gDevice = GameMain.Instance.GraphicsDevice;
 
-			foreach (ModelMesh mesh in model2.Meshes)
+			foreach (ModelMesh mesh in modelUnder.Meshes)
 			{
-				worldmat[0] = transforms2[mesh.ParentBone.Index] * WorldTransform;
+				worldmat[0] = transformsUnder[mesh.ParentBone.Index] * WorldTransform;
 				effect.CommonParam.World.SetValue(worldmat);
 
 				gDevice.Indices = mesh.IndexBuffer;
@@ -580,7 +580,7 @@ namespace Octagon.PlayGame
 
 					if (partEffect.Texture != null)
 					{
-						effect.CommonParam.Texture.SetValue((Texture)partEffect.Texture);
+						effect.CommonParam.Texture.SetValue(partEffect.Texture);
 					}
 					else
 					{
@@ -631,13 +631,13 @@ namespace Octagon.PlayGame
 					for (int i = 0; i < skinAttach.Count; i++)
 					{
 						// 骨をつけないときは絶対位置
-						worldmat[i] = skinAttach[i].inverseBindPose * transforms3[skinAttach[i].index] * WorldTransform * upmat;
+						worldmat[i] = skinAttach[i].inverseBindPose * transformsFieldbreak[skinAttach[i].index] * WorldTransform * upmat;
 					}
 					effect.CommonParam.NumBlend.SetValue(1);
 				}
 				else
 				{
-					worldmat[0] = transforms3[mesh.ParentBone.Index] * WorldTransform * upmat;
+					worldmat[0] = transformsFieldbreak[mesh.ParentBone.Index] * WorldTransform * upmat;
 					effect.CommonParam.NumBlend.SetValue(0);
 				}
 				effect.CommonParam.World.SetValue(worldmat);
@@ -649,7 +649,7 @@ namespace Octagon.PlayGame
 
 					if (partEffect.Texture != null)
 					{
-						commonParam.Texture.SetValue((Texture)partEffect.Texture);
+						commonParam.Texture.SetValue(partEffect.Texture);
 					}
 					else
 					{

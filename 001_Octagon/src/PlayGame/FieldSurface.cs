@@ -87,11 +87,11 @@ namespace Octagon.PlayGame
                     //シェーダに情報を設定
                     if (material.Texture == null)
                     {
-                        effect.CommonParam.Texture.SetValue((Texture)blankTex);
+                        effect.CommonParam.Texture.SetValue(blankTex);
                     }
                     else
                     {
-                        effect.CommonParam.Texture.SetValue((Texture)material.Texture);
+                        effect.CommonParam.Texture.SetValue(material.Texture);
                     }
                     
                     effect.CommonParam.Ambient.SetValue(material.DiffuseColor);

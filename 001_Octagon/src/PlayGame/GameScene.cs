@@ -197,8 +197,8 @@ namespace Octagon.PlayGame
          
             if (!Guide.IsVisible&&needsave)
             {
-                StorageDevice callbackstorageDevice = GameMain.Instance.StorageDevice;
-                if (callbackstorageDevice != null|| GameMain.Instance.GameOption.isSave==false)
+                StorageDevice storageDevice = GameMain.Instance.StorageDevice;
+                if (storageDevice != null|| GameMain.Instance.GameOption.isSave==false)
                 {
                     int index = GameMain.Instance.CheckGamePad(GameMain.Instance.GameOption.Player[0]);
 
@@ -210,7 +210,7 @@ namespace Octagon.PlayGame
                         saveDate.Stage = gametask.StatgeLv;
                         saveDate.GamerTag = SignedInGamer.SignedInGamers[index].Gamertag;
                         // Save the score
-                        if (GameMain.Instance.GameOption.isSave == true && callbackstorageDevice != null)
+                        if (GameMain.Instance.GameOption.isSave == true && storageDevice != null)
                             GameMain.Instance.SaveScore(saveDate);
                     }
                     if (gametask.IsSuccess)
@@ -357,7 +357,7 @@ namespace Octagon.PlayGame
 			spriteBatch.Draw(
 				blackMatImage,
 				new Rectangle(0, 0, d.Viewport.Width, d.Viewport.Height ),
-				new Color( (byte)255, (byte)255, (byte)255, (byte)n));
+				new Color( 255, 255, 255, (byte)n));
 
 			spriteBatch.End();
 
@@ -365,11 +365,11 @@ namespace Octagon.PlayGame
         }
 		#endregion
 
-        public void SetPause(bool flag,bool SendRemoto)
+        public void SetPause(bool pause,bool SendRemoto)
         {
-            if (flag != isPause)
+            if (pause != isPause)
             {
-                if (flag == false)
+                if (pause == false)
                 {
                     PauseScene.ChangeScene(null, NamedFramePresetType.TransTo);
                 }
@@ -378,7 +378,7 @@ namespace Octagon.PlayGame
                     uimanager.AddTask(PauseScene);
                     
                 }
-                isPause = flag;
+                isPause = pause;
                 if (SendRemoto)
                 {
                     SendPauseState();

@@ -1210,12 +1210,12 @@ namespace Octagon.PlayGame
                 attacked = true;
             }
 
-            bool ishas = true;
+            bool isPlayerDown = true;
             if (GameMain.Instance.GameOption.playMode == GamePlayMode.Single)
             {
                 if (Player1.IsActive == true && Player1.PlayerObject.State.State != CharacterStateType.Destroy)
                 {
-                    ishas = false;
+                    isPlayerDown = false;
                 }
             }
             else
@@ -1223,7 +1223,7 @@ namespace Octagon.PlayGame
                 if (Player1.IsActive == true && Player1.PlayerObject.State.State != CharacterStateType.Destroy &&
                    Player2.IsActive == true && Player2.PlayerObject.State.State != CharacterStateType.Destroy)
                 {
-                    ishas = false;
+                    isPlayerDown = false;
                 }
             }
 
@@ -1242,7 +1242,7 @@ namespace Octagon.PlayGame
             }
 
             //回復
-            if (shieldRecovery <= 0 && ishas == false)
+            if (shieldRecovery <= 0 && isPlayerDown == false)
             {
                 shield += (shield > 40f) ? 2.0f / 6f : 1.5f / 6f;
                 if (shield > shieldmax)
@@ -1251,7 +1251,7 @@ namespace Octagon.PlayGame
                 }
             }
 
-            if (ishas == true)
+            if (isPlayerDown == true)
             {
                 shieldmaxdraw = 100.0f;
                 shieldmax = 100.0f;

@@ -81,9 +81,9 @@ namespace Octagon.PlayGame
 			if (IsActive)
 			{
 				timespan -= gametime.ElapsedGameTime;
-				Minutes.Value = (float)timespan.Minutes;
-				Seconds.Value = (float)timespan.Seconds;
-				Milliseconds.Value = (float)(timespan.Milliseconds / 10);
+				Minutes.Value = timespan.Minutes;
+				Seconds.Value = timespan.Seconds;
+				Milliseconds.Value = timespan.Milliseconds / 10;
 				if (timespan.TotalMilliseconds <= 10000 && !IsDanger)
 				{
 					UITimer.SetNamedFrame(Danger);
