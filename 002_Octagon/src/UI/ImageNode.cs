@@ -93,8 +93,8 @@ namespace OctagonLibrary.UI
 				partsdata=value;
 				rect.X=0;
 				rect.Y=0;
-				rect.Width=(int)partsdata.CutRectangle.Width;
-				rect.Height=(int)partsdata.CutRectangle.Height;
+				rect.Width=partsdata.CutRectangle.Width;
+				rect.Height=partsdata.CutRectangle.Height;
 			}
 			get
 			{

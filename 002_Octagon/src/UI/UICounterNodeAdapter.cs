@@ -88,14 +88,14 @@ public class UICounterNodeAdapter : UINodeAdapter{
 		// パーツの幅分ずらして文字列を表示する
 		int width   = NumberParts[0].CutRectangle.Width;
 		int value   = (int)this.Value;
-		int true_value = 1;
-		bool flag   = node.ZeroSet;
+		int place_value = 1;
+		bool draw_zero = node.ZeroSet;
 
-		// true_valueは最上位の桁にあたる「10^(桁数-1)」
+		// place_valueは最上位の桁にあたる「10^(桁数-1)」
 		// 上の桁から順番に数字を取り出していく
 		// ZeroSetがfalseなら上位の0は表示しない（最後の1桁は必ず表示）
 		for( int i = 0; i < node.Digit-1; i++ ){
-			true_value *= 10;
+			place_value *= 10;
 		}
 
 		for( int i = 0; i < node.Digit; i++ ){
@@ -105,27 +105,27 @@ public class UICounterNodeAdapter : UINodeAdapter{
 				value = 0;
 			}
 
-			// true_valueで除算しているのは配列のインデックス番号にするためです
+			// place_valueで除算しているのは配列のインデックス番号にするためです
 			// NumberParts配列の中身は0～9の数字
-			int index  = Math.Min( value / true_value, 9 );
+			int index  = Math.Min( value / place_value, 9 );
 
 			PartsData parts = NumberParts[index];
 
-			if( index != 0 || flag || (i + 1) == node.Digit ){
+			if( index != 0 || draw_zero || (i + 1) == node.Digit ){
 
 				Vector2 pos 
 					= new Vector2(
-						Position.X + (float)(i * width),Position.Y
+						Position.X + i * width,Position.Y
 					);
 
 				sprite.Draw(
 					parts.GetTexture(), pos, parts.CutRectangle, DrawColor
 				);
 
-				flag = true;
+				draw_zero = true;
 			}
-			value   -= index * true_value;
-			true_value /= 10;
+			value   -= index * place_value;
+			place_value /= 10;
 
 		}
 

@@ -60,13 +60,13 @@ namespace OctagonLibrary.UI
 
             if ((Destination - Internalpos).Length() > 0)
             {
-                Vector2 temp = Destination - Internalpos;
+                Vector2 direction = Destination - Internalpos;
 
-                float length = temp.Length();
+                float length = direction.Length();
 
-                temp.Normalize();
+                direction.Normalize();
 
-                Internalpos += temp * (length / 2.0f);
+                Internalpos += direction * (length / 2.0f);
             }
             Position = Internalpos;
 
@@ -95,8 +95,6 @@ namespace OctagonLibrary.UI
         /// <param name="sprite">スプライト描画</param>
         public override void Draw(GameTime gametime, SpriteBatch sprite)
         {
-            CursorNode cursor = (CursorNode)NodeData;
-
             base.Draw(gametime, sprite);
         }
     }

@@ -186,7 +186,7 @@ namespace OctagonLibrary.UI
         private UIData uidata;
         private string partname;
         private Rectangle cutrect;
-        private string filedata;
+        private string file;
         public UIData UIData { get { return uidata; } }
         public string Name
         {
@@ -211,12 +211,12 @@ namespace OctagonLibrary.UI
         }
         public string File
         {
-            get { return filedata; }
+            get { return file; }
             set
             {
                 if (value != null && uidata.Files.ContainsKey(value))
                 {
-                    filedata = value;
+                    file = value;
                 }
             }
         }
@@ -228,9 +228,9 @@ namespace OctagonLibrary.UI
 
         public Texture2D GetTexture()
         {
-            if (filedata != null && uidata.Files.ContainsKey(filedata))
+            if (file != null && uidata.Files.ContainsKey(file))
             {
-                return uidata.Files[filedata].Texture;
+                return uidata.Files[file].Texture;
             }
             return null;
         }

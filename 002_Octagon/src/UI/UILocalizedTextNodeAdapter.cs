@@ -23,7 +23,7 @@ namespace OctagonLibrary.UI{
 
 			TextList.Clear();
 
-			var texttable = NodeData.UIData.TextList.Font;
+			var font = NodeData.UIData.TextList.Font;
 			string text;
 			NodeData.UIData.TextList.TryGetValue( this.Text, out text );
 
@@ -33,21 +33,21 @@ namespace OctagonLibrary.UI{
 
 			// 文字数が長いとき
 			// 表示幅を超える分は行を分けて格納する
-			Vector2 text_size = texttable.MeasureString(text);
+			Vector2 text_size = font.MeasureString(text);
 
 			if( this_node.Size.X < text_size.X ){
 				System.Text.StringBuilder buffer = new System.Text.StringBuilder();
 				for( int index = 0 ; index < text.Length ; index++ ){
 					buffer.Append( text[index] );
-					Vector2 t = texttable.MeasureString(buffer);
+					Vector2 line_size = font.MeasureString(buffer);
 					// 区切り文字の直後なら次の単語の幅も足して判定する
 					if( index >= 1 && text[index-1] != '\n' && IsDelimitation( text[index-1] ) ){
 						var size = CheckWordSize( text, index+1 );
 						if( size.X < this_node.Size.X ){
-							t.X += size.X;
+							line_size.X += size.X;
 						}
 					}
-					if( t.X > this_node.Size.X || text[index] == '\n' ){
+					if( line_size.X > this_node.Size.X || text[index] == '\n' ){
 						buffer.Remove(buffer.Length-1,1);
 						TextList.Add( buffer );
 						buffer = new System.Text.StringBuilder();

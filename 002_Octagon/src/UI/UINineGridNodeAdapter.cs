@@ -62,10 +62,10 @@ public class UINineGridNodeAdapter : UINodeAdapter{
 		int part_width = this.PartsData.CutRectangle.Width;
 		int part_height = this.PartsData.CutRectangle.Height;
 		int part_x = this.PartsData.CutRectangle.X;
-		int t_x = part_x + this_node.LeftOffset;
+		int c_x = part_x + this_node.LeftOffset;
 		int r_x = part_x + (part_width - this_node.RightOffset);
 		int part_y = this.PartsData.CutRectangle.Y;
-		int l_y = part_y + this_node.TopOffset;
+		int c_y = part_y + this_node.TopOffset;
 		int b_y = part_y + (part_height - this_node.BottomOffset);
 		int l_width = this_node.LeftOffset;
 		int c_width = part_width - (this_node.LeftOffset + this_node.RightOffset);
@@ -75,13 +75,13 @@ public class UINineGridNodeAdapter : UINodeAdapter{
 		int b_height = this_node.BottomOffset;
 
 		this.LTRect = new Rectangle( part_x, part_y, l_width, t_height );
-		this.CTRect = new Rectangle( t_x, part_y, c_width, t_height );
+		this.CTRect = new Rectangle( c_x, part_y, c_width, t_height );
 		this.RTRect = new Rectangle( r_x, part_y, r_width, t_height );
-		this.LCRect = new Rectangle( part_x, l_y, l_width, c_height );
-		this.CCRect = new Rectangle( t_x, l_y, c_width, c_height );
-		this.RCRect = new Rectangle( r_x, l_y, r_width, c_height );
+		this.LCRect = new Rectangle( part_x, c_y, l_width, c_height );
+		this.CCRect = new Rectangle( c_x, c_y, c_width, c_height );
+		this.RCRect = new Rectangle( r_x, c_y, r_width, c_height );
 		this.LBRect = new Rectangle( part_x, b_y, l_width, b_height );
-		this.CBRect = new Rectangle( t_x, b_y, c_width, b_height );
+		this.CBRect = new Rectangle( c_x, b_y, c_width, b_height );
 		this.RBRect = new Rectangle( r_x, b_y, r_width, b_height );
 
 		// 画像のサイズを揃える
@@ -106,19 +106,19 @@ public class UINineGridNodeAdapter : UINodeAdapter{
 			desty  += (int)(t_height * Scale.Y - t_height);
 		}
 
-		int dest_t_x = destx + l_width;
-		int dest_r_x = (int)(dest_t_x + c_width * Scale.X);
-		int dest_t_y = desty + t_height;
-		int dest_b_y = (int)(dest_t_y + c_height * Scale.Y);
+		int dest_c_x = destx + l_width;
+		int dest_r_x = (int)(dest_c_x + c_width * Scale.X);
+		int dest_c_y = desty + t_height;
+		int dest_b_y = (int)(dest_c_y + c_height * Scale.Y);
 
 		this.LTDstRect = new Rectangle( destx, desty, l_width, t_height );
-		this.CTDstRect = new Rectangle( dest_t_x, desty, (int)(c_width * Scale.X), t_height );
+		this.CTDstRect = new Rectangle( dest_c_x, desty, (int)(c_width * Scale.X), t_height );
 		this.RTDstRect = new Rectangle( dest_r_x, desty, r_width, t_height );
-		this.LCDstRect = new Rectangle( destx, dest_t_y, l_width, (int)(c_height * Scale.Y) );
-		this.CCDstRect = new Rectangle( dest_t_x, dest_t_y, (int)(c_width * Scale.X), (int)(c_height * Scale.Y) );
-		this.RCDstRect = new Rectangle( dest_r_x, dest_t_y, r_width, (int)(c_height * Scale.Y) );
+		this.LCDstRect = new Rectangle( destx, dest_c_y, l_width, (int)(c_height * Scale.Y) );
+		this.CCDstRect = new Rectangle( dest_c_x, dest_c_y, (int)(c_width * Scale.X), (int)(c_height * Scale.Y) );
+		this.RCDstRect = new Rectangle( dest_r_x, dest_c_y, r_width, (int)(c_height * Scale.Y) );
 		this.LBDstRect = new Rectangle( destx, dest_b_y, l_width, b_height );
-		this.CBDstRect = new Rectangle( dest_t_x, dest_b_y, (int)(c_width * Scale.X), b_height );
+		this.CBDstRect = new Rectangle( dest_c_x, dest_b_y, (int)(c_width * Scale.X), b_height );
 		this.RBDstRect = new Rectangle( dest_r_x, dest_b_y, r_width, b_height ); 
 	}
 

@@ -363,15 +363,15 @@ namespace OctagonLibrary.UI
                     SendMessage(this, focus, ref navioutevent);
                 }
 
-                string tempname = name;
+                string candidatename = name;
 
-                while (Adapters.ContainsKey(tempname))
+                while (Adapters.ContainsKey(candidatename))
                 {
-                    UINodeAdapter temp = Adapters[tempname];
+                    UINodeAdapter candidate = Adapters[candidatename];
                     
-                    if (temp.Enable == true)
+                    if (candidate.Enable == true)
                     {
-                        this.focus = temp;
+                        this.focus = candidate;
                         break;
                     }
                     else
@@ -379,26 +379,26 @@ namespace OctagonLibrary.UI
                         switch (navi)
                         {
                             case UINaviType.Up:
-                                tempname = temp.NodeData.NaviUP;
+                                candidatename = candidate.NodeData.NaviUP;
                                 break;
                             case UINaviType.Down:
-                                tempname = temp.NodeData.NaviDown;
+                                candidatename = candidate.NodeData.NaviDown;
                                 break;
                             case UINaviType.Left:
-                                tempname = temp.NodeData.NaviLeft;
+                                candidatename = candidate.NodeData.NaviLeft;
                                 break;
                             case UINaviType.Right:
-                                tempname = temp.NodeData.NaviRight;
+                                candidatename = candidate.NodeData.NaviRight;
                                 break;
                             case UINaviType.TabForward:
-                                tempname = temp.NodeData.NaviTabForward;
+                                candidatename = candidate.NodeData.NaviTabForward;
                                 break;
                             case UINaviType.TabBackForward:
-                                tempname = temp.NodeData.NaviTabBackForward;
+                                candidatename = candidate.NodeData.NaviTabBackForward;
                                 break;
                         }
                         
-                        if (tempname == null || tempname == name)
+                        if (candidatename == null || candidatename == name)
                         {
                             break;
                         }
@@ -550,7 +550,6 @@ namespace OctagonLibrary.UI
 
         public void SceneEvent(object sender,UINodeAdapter target,ref UIEventArg arg)
         {
-            SceneData scenedata = (SceneData)this.NodeData;
             switch (arg.Type)
             {
                 case UIEventType.OnAnimetionStop:

@@ -80,64 +80,64 @@ namespace OctagonLibrary.UI
                 KeyFrameData keyframe = new KeyFrameData();
                 keyframe.Time = input.ReadObject<int>();
                 keyframe.InterpolationType = input.ReadObject<InterpolationType>();
-                bool flag;
+                bool has_value;
 
-                flag = input.ReadObject<bool>();
-                if (flag == true)
+                has_value = input.ReadObject<bool>();
+                if (has_value == true)
                 {
                     keyframe.Priority = input.ReadObject<float>();
                 }
 
-                flag = input.ReadObject<bool>();
-                if (flag == true)
+                has_value = input.ReadObject<bool>();
+                if (has_value == true)
                 {
                     keyframe.Origin = input.ReadObject<Microsoft.Xna.Framework.Vector2>();
                 }
 
-                flag = input.ReadObject<bool>();
-                if (flag == true)
+                has_value = input.ReadObject<bool>();
+                if (has_value == true)
                 {
                     keyframe.Visible = input.ReadObject<bool>();
                 }
 
-                flag = input.ReadObject<bool>();
-                if (flag == true)
+                has_value = input.ReadObject<bool>();
+                if (has_value == true)
                 {
                     keyframe.Enable = input.ReadObject<bool>();
                 }
 
-                flag = input.ReadObject<bool>();
-                if (flag == true)
+                has_value = input.ReadObject<bool>();
+                if (has_value == true)
                 {
                     keyframe.Position = input.ReadObject<Microsoft.Xna.Framework.Vector2>();
                 }
 
-                flag = input.ReadObject<bool>();
-                if (flag == true)
+                has_value = input.ReadObject<bool>();
+                if (has_value == true)
                 {
                     keyframe.Rectangle = input.ReadObject<Microsoft.Xna.Framework.Rectangle>();
                 }
 
-                flag = input.ReadObject<bool>();
-                if (flag == true)
+                has_value = input.ReadObject<bool>();
+                if (has_value == true)
                 {
                     keyframe.Angle = input.ReadObject<float>();
                 }
 
-                flag = input.ReadObject<bool>();
-                if (flag == true)
+                has_value = input.ReadObject<bool>();
+                if (has_value == true)
                 {
                     keyframe.Scale = input.ReadObject<Microsoft.Xna.Framework.Vector2>();
                 }
 
-                flag = input.ReadObject<bool>();
-                if (flag == true)
+                has_value = input.ReadObject<bool>();
+                if (has_value == true)
                 {
                     keyframe.Alpha = input.ReadObject<float>();
                 }
 
-                flag = input.ReadObject<bool>();
-                if (flag == true)
+                has_value = input.ReadObject<bool>();
+                if (has_value == true)
                 {
                     keyframe.Color = input.ReadObject<Color>();
                 }
@@ -298,8 +298,8 @@ namespace OctagonLibrary.UI
                         node = scroll_node;
                         break;
                     case NodeType.ScrollEnd:
-                        ScrollEndNode scroll_lock_node = new ScrollEndNode(data);
-                        node = scroll_lock_node;
+                        ScrollEndNode scroll_end_node = new ScrollEndNode(data);
+                        node = scroll_end_node;
                         break;
                     default:
                         node = new NodeData(data);
