@@ -183,13 +183,13 @@ namespace OctagonLibrary.Character
     {
         protected override CharacterPathData Read(ContentReader input, CharacterPathData existingInstance)
         {
-            CharacterPathData anim = new CharacterPathData();
+            CharacterPathData path = new CharacterPathData();
 
-            anim.AssetName = input.ReadObject<string>();
-            anim.Animation = input.ReadObject<string>();
-            anim.Action = input.ReadObject<string>();
-            anim.Loop = input.ReadObject<bool>();
-            return anim;
+            path.AssetName = input.ReadObject<string>();
+            path.Animation = input.ReadObject<string>();
+            path.Action = input.ReadObject<string>();
+            path.Loop = input.ReadObject<bool>();
+            return path;
         }
     }
 

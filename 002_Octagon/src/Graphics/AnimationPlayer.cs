@@ -90,7 +90,7 @@ namespace OctagonLibrary.Graphics
             {
 
                 ModelBone bone = currenttarget.Bones[i];
-                Matrix Transform;
+                Matrix transform;
 
 
                 if (clip.KeyframesetbyIndex != null)
@@ -99,11 +99,11 @@ namespace OctagonLibrary.Graphics
                     {
                         KeyframeSet set = clip.KeyframesetbyIndex[i];
 
-                        Transform = set.GetTransform(time);
+                        transform = set.GetTransform(time);
                     }
                     else
                     {
-                        Transform = bone.Transform;
+                        transform = bone.Transform;
 
                     }
                 }
@@ -114,22 +114,22 @@ namespace OctagonLibrary.Graphics
                     {
                         KeyframeSet set = clip.Keyframeset[bone.Name];
 
-                        Transform = set.GetTransform(time);
+                        transform = set.GetTransform(time);
                     }
                     else
                     {
-                        Transform = bone.Transform;
+                        transform = bone.Transform;
                     }
                 }
 
                 if (bone.Parent != null)
                 {
-                    boneTransforms[i] = Transform * boneTransforms[bone.Parent.Index];
+                    boneTransforms[i] = transform * boneTransforms[bone.Parent.Index];
 
                 }
                 else
                 {
-                    boneTransforms[i] = Transform;
+                    boneTransforms[i] = transform;
                 }
 
 

@@ -137,7 +137,7 @@ namespace OctagonLibrary.Graphics
             m_EmVBPos = new Vector2(0.5F / m_ParamWidth, 0.5F / m_ParamHeight);
 
             //-- EmVertexロック配列.
-            m_pEmVBLocked = new EmVertex[(int)m_EmVBCountMax];
+            m_pEmVBLocked = new EmVertex[m_EmVBCountMax];
             m_pEmVBIndex = 0;
 
             //  入力VB.
@@ -167,7 +167,7 @@ namespace OctagonLibrary.Graphics
             HalfVector2[] data = new HalfVector2[m_VB0Count];
             for (int i = 0; i != m_ParamHeight; ++i) {
                 for (int j = 0; j != m_ParamWidth; ++j) {
-                    data[(i * m_ParamWidth) + j] = new HalfVector2((float)(j + 0.5F) / m_ParamWidth, (float)(i + 0.5F) / m_ParamHeight);
+                    data[(i * m_ParamWidth) + j] = new HalfVector2((j + 0.5F) / m_ParamWidth, (i + 0.5F) / m_ParamHeight);
                 }
             }
             m_pVB0.SetData<HalfVector2>(data);
@@ -420,10 +420,10 @@ namespace OctagonLibrary.Graphics
                 m_pEmVBLocked[m_pEmVBIndex].Position = m_EmVBPos;
                 m_pEmVBLocked[m_pEmVBIndex].PTV0 = new Vector4(pos.X, pos.Y, pos.Z, 5.0F);
 
-                float angle1 = MathHelper.ToRadians(0) + MathHelper.ToRadians(90) * (float)rand.NextDouble();
-                Matrix mx = Matrix.CreateRotationX(angle1);
-                float angle2 = MathHelper.ToRadians(0) + MathHelper.ToRadians(90) * (float)rand.NextDouble();
-                Matrix my = Matrix.CreateRotationY(angle2);
+                float anglex = MathHelper.ToRadians(0) + MathHelper.ToRadians(90) * (float)rand.NextDouble();
+                Matrix mx = Matrix.CreateRotationX(anglex);
+                float angley = MathHelper.ToRadians(0) + MathHelper.ToRadians(90) * (float)rand.NextDouble();
+                Matrix my = Matrix.CreateRotationY(angley);
                 Matrix m;
                 Matrix.Multiply(ref mx, ref my, out m);
 

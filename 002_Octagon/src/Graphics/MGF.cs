@@ -60,7 +60,7 @@ namespace OctagonLibrary.Graphics
         {
             device = game.GraphicsDevice;
             content = new ContentManager(
-                (IServiceProvider)game.Services);
+                game.Services);
             content.RootDirectory = "Content";
 
             //----------------------------------------
@@ -106,7 +106,7 @@ namespace OctagonLibrary.Graphics
             this.m_pVB.SetData<Vector2>(pVtx);
 
             // その他
-            for (int i = 0; i < 23; i++)
+            for (int i = 0; i < this.Param.Length; i++)
             {
                 this.Param[i] = new Vector3(0, 0, 0);
             }

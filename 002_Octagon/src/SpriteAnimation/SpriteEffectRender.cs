@@ -28,7 +28,7 @@ namespace OctagonLibrary.SpriteAnimation
 
      
         private Particle_Parameters[] ParticleList;
-        private int ParticleCount, PartsCount, PrimitiveCount;
+        private int ParticleCount, PartsCount, DrawCount;
 
         VertexElement[] element = new VertexElement[]
             {	
@@ -117,22 +117,22 @@ namespace OctagonLibrary.SpriteAnimation
         public void Add(SpriteEffect effectdata)
         {
             var sequence = effectdata.Sequence;
-            if ((sequence != null) && (DrawList.Length > PrimitiveCount))
+            if ((sequence != null) && (DrawList.Length > DrawCount))
             {
-                DrawList[PrimitiveCount] = effectdata;
-                ++PrimitiveCount;
+                DrawList[DrawCount] = effectdata;
+                ++DrawCount;
             }
         }
 
 
         public void Draw(GameTime gametime)
         {
-            if (PrimitiveCount == 0)
+            if (DrawCount == 0)
             {
                 return;
             }
 
-            for (var i = 0; i < PrimitiveCount; ++i)
+            for (var i = 0; i < DrawCount; ++i)
             {
                 var frame = DrawList[i].CurrentFrame;
 
@@ -229,7 +229,7 @@ namespace OctagonLibrary.SpriteAnimation
                 Particle.Emit(ref ParticleList[l]);
             }
 
-            PrimitiveCount = 0;
+            DrawCount = 0;
             ParticleCount = 0;
             PartsCount = 0;
         }

@@ -200,13 +200,13 @@ namespace OctagonLibrary.Stage
                         break;
                     case StageCommandType.RotField:
                         {
-                            StageCommand_RotField loop = new StageCommand_RotField();
+                            StageCommand_RotField rotfield = new StageCommand_RotField();
 
-                            loop.Type = commandtype;
+                            rotfield.Type = commandtype;
 
-                            loop.count = input.ReadObject<int>();
+                            rotfield.count = input.ReadObject<int>();
 
-                            stagecommand[i] = loop;
+                            stagecommand[i] = rotfield;
                         }
 
                         break;

@@ -107,7 +107,7 @@ namespace OctagonLibrary.Text
 
         public IEnumerator<KeyValuePair<string, string>> GetEnumerator()
         {
-            return (IEnumerator<KeyValuePair<string, string>>)internalDictionary.GetEnumerator();
+            return internalDictionary.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
